@@ -495,6 +495,8 @@ namespace Welralin.ATapiLib
 		{
 			CTapiCall call = null;
 			
+			// MakeCall and the event thread may both create the call of a new handle
+			lock(m_calls)
 			// check, if the call already exist
 			if(!m_calls.Contains(handle))
 			{
@@ -770,6 +772,9 @@ namespace Welralin.ATapiLib
 					log.Entry(CLog.TraceLevel.TL_DEBUG, "lineMakeCall request on line [" + m_deviceID 
 						+ "], completed. Result [" + resultCode + "]");
 				}
+
+				if(resultCode == LineErr.SUCCESS)
+					call = CreateNewCall(callHandle, 0);
 
 				return resultCode;
 			}
