@@ -62,6 +62,17 @@ namespace Welralin.Tests
 		}
 
 		/// <summary>
+		/// Runs xdotool on the display, as a person's keyboard and mouse; with no window manager
+		/// here, keys go to the window under the mouse.
+		/// </summary>
+		public static void Xdotool(string arguments)
+		{
+			System.Diagnostics.Process p = System.Diagnostics.Process.Start("xdotool", arguments);
+			p.WaitForExit();
+			Assert.Equal(0, p.ExitCode);
+		}
+
+		/// <summary>
 		/// Waits for a condition, pumping this thread's window messages meanwhile.
 		/// </summary>
 		public static void WaitFor(Func<bool> condition, string what)
