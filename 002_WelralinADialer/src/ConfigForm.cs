@@ -1673,7 +1673,7 @@ namespace Welralin.ADialer
                 // The location list is reloaded only if the dialog reports success, since the user
                 // may have added or changed locations there.
                 LineErr e1 = l.TranslateDialog(Handle, "");
-                if (e1 == LineErr.None)
+                if (e1 == LineErr.SUCCESS)
                     InitLocationCombo();
             }
         }

@@ -18,7 +18,7 @@ namespace Welralin.ADialer {
         private CLog log;
         private CTapiCall m_call;
         private Direction m_direction;
-        private LineCallState m_callState = LineCallState.Unknown;
+        private LineCallState m_callState = LineCallState.LINECALLSTATE_UNKNOWN;
         private bool m_bManualMode;
         private bool m_bIsRinging;
         private string m_partnerName;
@@ -56,7 +56,7 @@ namespace Welralin.ADialer {
         }
 
         internal void OnCallStateChanged(CTapiCall call, LineCallState callState) {
-            log.Entry(CLog.TraceLevel.diagnostics, "Popup: on call state changed [" + call.ToString(LogLevel.regular) + "]...");
+            log.Entry(CLog.TraceLevel.diagnostics, "Popup: on call state changed [" + call.ToString((int)ToStringType.TOSTRING_STATE) + "]...");
             SetManualMode(false);
             // An event for a call other than the shown one switches the window to that call if it
             // is active. Otherwise its state is shown only when it is the line's only call.
@@ -75,7 +75,7 @@ namespace Welralin.ADialer {
         }
 
         internal void OnCallInfoChanged(CTapiCall call, LineCallInfoState info) {
-            log.Entry(CLog.TraceLevel.diagnostics, "Popup: on call info changed [" + call.ToString(LogLevel.minimal) + " / " + info + "]...");
+            log.Entry(CLog.TraceLevel.diagnostics, "Popup: on call info changed [" + call.ToString((int)ToStringType.TOSTRING_HANDLE) + " / " + info + "]...");
             SetManualMode(false);
             if (m_call != call) {
                 if (call.IsActive) {
@@ -98,7 +98,7 @@ namespace Welralin.ADialer {
             m_call = call;
             m_appl.SetIcon(true);
             m_appl.UpdateMenuItems(false);
-            log.Entry(CLog.TraceLevel.diagnostics, "*** Popup: setting active call to [" + m_call.ToString(LogLevel.minimal) + "]...");
+            log.Entry(CLog.TraceLevel.diagnostics, "*** Popup: setting active call to [" + m_call.ToString((int)ToStringType.TOSTRING_HANDLE) + "]...");
         }
         #endregion
 
@@ -161,13 +161,13 @@ namespace Welralin.ADialer {
             // follows can then override it before the partner fields are read, and those fields
             // depend on the direction.
             UpdateCallState(m_call.State);			// call state
-			UpdateCallInfo(LineCallInfoState.Origin);		// call direction
-			UpdateCallInfo(LineCallInfoState.Reason);		// reason
-            UpdateCallInfo(LineCallInfoState.CallerID);		// A-party
-            UpdateCallInfo(LineCallInfoState.CalledID);		// B-party
-            UpdateCallInfo(LineCallInfoState.ConnectedID);	// connected party
-            UpdateCallInfo(LineCallInfoState.RedirectingID);	// redirecting party
-            UpdateCallInfo(LineCallInfoState.RedirectionID);	// redirection party
+			UpdateCallInfo(LineCallInfoState.LINECALLINFOSTATE_ORIGIN);		// call direction
+			UpdateCallInfo(LineCallInfoState.LINECALLINFOSTATE_REASON);		// reason
+            UpdateCallInfo(LineCallInfoState.LINECALLINFOSTATE_CALLERID);		// A-party
+            UpdateCallInfo(LineCallInfoState.LINECALLINFOSTATE_CALLEDID);		// B-party
+            UpdateCallInfo(LineCallInfoState.LINECALLINFOSTATE_CONNECTEDID);	// connected party
+            UpdateCallInfo(LineCallInfoState.LINECALLINFOSTATE_REDIRECTINGID);	// redirecting party
+            UpdateCallInfo(LineCallInfoState.LINECALLINFOSTATE_REDIRECTIONID);	// redirection party
             UpdateButton();
         }
 
@@ -183,10 +183,10 @@ namespace Welralin.ADialer {
 
             switch (newState) {
                 // *** update phone state:
-                case LineCallState.Idle:
+                case LineCallState.LINECALLSTATE_IDLE:
                     // Idle straight after Offering means the call rang and was never connected, so
                     // it is logged as unanswered.
-                    if (m_callState == LineCallState.Offering) AddCallListEntry(CallList.CallListType.unansweredCalls);
+                    if (m_callState == LineCallState.LINECALLSTATE_OFFERING) AddCallListEntry(CallList.CallListType.unansweredCalls);
                     lblCallState.Text = ADialer.strIdle;
                     StartIdleTimer();
                     m_partnerName = m_partnerNumber = null;
@@ -196,64 +196,64 @@ namespace Welralin.ADialer {
                     // applied to the cleared fields.
                     if (m_searchThread != null) { m_searchThread.Abort(); m_searchThread = null; }
                     break;
-                case LineCallState.Offering:
+                case LineCallState.LINECALLSTATE_OFFERING:
                     m_direction = Direction.incoming;
                     lblCallState.Text = ADialer.strOffering;
                     break;
-                case LineCallState.Dialtone:
+                case LineCallState.LINECALLSTATE_DIALTONE:
                     m_direction = Direction.outgoing;
                     lblCallState.Text = ADialer.strDialtone;
                     break;
-                case LineCallState.Dialing:
+                case LineCallState.LINECALLSTATE_DIALING:
                     m_direction = Direction.outgoing;
                     lblCallState.Text = ADialer.strDialing;
                     break;
-                case LineCallState.Proceeding:
+                case LineCallState.LINECALLSTATE_PROCEEDING:
                     m_direction = Direction.outgoing;
                     lblCallState.Text = ADialer.strProceeding;
                     break;
-                case LineCallState.RingBack:
+                case LineCallState.LINECALLSTATE_RINGBACK:
                     // An outgoing call that reaches the far end is recorded in the redial list.
-                    if (m_callState != LineCallState.RingBack) AddCallListEntry(CallList.CallListType.redial);
+                    if (m_callState != LineCallState.LINECALLSTATE_RINGBACK) AddCallListEntry(CallList.CallListType.redial);
                     m_direction = Direction.outgoing;
                     lblCallState.Text = ADialer.strAlerting;
                     break;
-                case LineCallState.Busy:
+                case LineCallState.LINECALLSTATE_BUSY:
                     // A busy outgoing call is also recorded for redial.
-                    if (m_callState != LineCallState.Busy) AddCallListEntry(CallList.CallListType.redial);
+                    if (m_callState != LineCallState.LINECALLSTATE_BUSY) AddCallListEntry(CallList.CallListType.redial);
                     m_direction = Direction.outgoing;
                     lblCallState.Text = ADialer.strBusy;
                     break;
-                case LineCallState.Connected:
+                case LineCallState.LINECALLSTATE_CONNECTED:
                     // Connected straight after Offering means an incoming call was picked up, so
                     // it is logged as answered.
-                    if (m_callState == LineCallState.Offering) AddCallListEntry(CallList.CallListType.answeredCalls);
+                    if (m_callState == LineCallState.LINECALLSTATE_OFFERING) AddCallListEntry(CallList.CallListType.answeredCalls);
                     lblCallState.Text = ADialer.strConnected;
                     // Mask 12 covers bits 4 and 8 (4 | 8) of the call state mode; if either is
                     // set, the connected call shows the held text instead.
                     if (m_call != null && (m_call.CallStatus.dwCallStateMode & 12) != 0)
                         lblCallState.Text = ADialer.strHeld;
                     break;
-                case LineCallState.OnHold:
-                case LineCallState.OnHoldPendConf:
-                case LineCallState.OnHoldPendTransfer:
+                case LineCallState.LINECALLSTATE_ONHOLD:
+                case LineCallState.LINECALLSTATE_ONHOLDPENDCONF:
+                case LineCallState.LINECALLSTATE_ONHOLDPENDTRANSFER:
                     lblCallState.Text = ADialer.strOnHold;
                     break;
-                case LineCallState.Disconnected:
+                case LineCallState.LINECALLSTATE_DISCONNECTED:
                     lblCallState.Text = ADialer.strDisconnected;
                     break;
-                case LineCallState.Unknown:
+                case LineCallState.LINECALLSTATE_UNKNOWN:
                     lblCallState.Text = "";
                     break;
             }
-            if (newState == LineCallState.Offering) {
+            if (newState == LineCallState.LINECALLSTATE_OFFERING) {
                 // Ringing starts only once and only with a configured, non-empty tone file.
                 // m_bIsRinging takes the PlaySound result, so a tone that failed to start is not
                 // later stopped.
                 if (!m_bIsRinging && m_appl.Config.m_bUseRingingTone && m_appl.Config.m_ringingTone != null && m_appl.Config.m_ringingTone.Length > 0) {
                     m_bIsRinging = Winmm.PlaySound(m_appl.Config.m_ringingTone, IntPtr.Zero, Win32.SoundFlags.SND_FILENAME | Win32.SoundFlags.SND_LOOP | Win32.SoundFlags.SND_ASYNC);
                 }
-            } else {	// newState != LineCallState.Offering
+            } else {	// newState != LineCallState.LINECALLSTATE_OFFERING
                 if (m_bIsRinging) {
                     // A PlaySound call with a null sound stops the looping ring that was started
                     // on Offering.
@@ -273,7 +273,7 @@ namespace Welralin.ADialer {
             if (m_call == null) return;
 
             // update call direction
-            if ((callInfo & LineCallInfoState.Origin) != 0 && m_call.CallInfo != null) {
+            if ((callInfo & LineCallInfoState.LINECALLINFOSTATE_ORIGIN) != 0 && m_call.CallInfo != null) {
                 // If both origin bits were set, inbound wins because it is tested first.
                 if ((m_call.CallInfo.dwOrigin & Win32.LINECALLORIGIN_INBOUND) != 0) {
                     log.Entry(CLog.TraceLevel.diagnostics, "Popup: setting call direction to INCOMING...");
@@ -286,15 +286,15 @@ namespace Welralin.ADialer {
             }
 
             // update partner info
-            if ((callInfo & LineCallInfoState.CallerID) != 0 && m_direction == Direction.incoming && m_call.CallInfo != null)
+            if ((callInfo & LineCallInfoState.LINECALLINFOSTATE_CALLERID) != 0 && m_direction == Direction.incoming && m_call.CallInfo != null)
                 UpdatePartnerInfo(m_call.CallerID.name, m_call.CallerID.number, false);
             // The called party counts as the partner only on outgoing calls, just as the caller ID
             // counts only on incoming ones.
-            if ((callInfo & LineCallInfoState.CalledID) != 0 && m_direction == Direction.outgoing && m_call.CallInfo != null)
+            if ((callInfo & LineCallInfoState.LINECALLINFOSTATE_CALLEDID) != 0 && m_direction == Direction.outgoing && m_call.CallInfo != null)
                 UpdatePartnerInfo(m_call.CalledID.name, m_call.CalledID.number, false);
             // The connected party applies in either direction and is applied last, so it overrides
             // the caller or called ID.
-            if ((callInfo & LineCallInfoState.ConnectedID) != 0 && m_call.CallInfo != null)
+            if ((callInfo & LineCallInfoState.LINECALLINFOSTATE_CONNECTEDID) != 0 && m_call.CallInfo != null)
                 UpdatePartnerInfo(m_call.ConnectedID.name, m_call.ConnectedID.number, false);
         }
 
@@ -318,10 +318,10 @@ namespace Welralin.ADialer {
             if (m_call == null) {
 				btn1.Enabled = false;
 			} else {
-				if (m_call.IsFeatureSet(LineCallFeature.Answer)) {
+				if (m_call.IsFeatureSet(LineCallFeature.LINECALLFEATURE_ANSWER)) {
 					btn1.Caption = ADialer.strBtnAnswerText;
 					btn1.Enabled = true;
-				} else if (m_call.IsFeatureSet(LineCallFeature.Drop)) {
+				} else if (m_call.IsFeatureSet(LineCallFeature.LINECALLFEATURE_DROP)) {
 					btn1.Caption = ADialer.strBtnHangUpText;
 					btn1.Enabled = true;
 				} else {
@@ -343,7 +343,7 @@ namespace Welralin.ADialer {
                 if ((m_direction == Direction.incoming && m_appl.Config.m_bConnOutlookIn) || (m_direction == Direction.outgoing && m_appl.Config.m_bConnOutlookOut)) {
                     // No lookup runs while dialing, since the number may still be incomplete,
                     // unless forceUpdate is set.
-                    if (m_callState != LineCallState.Dialing || forceUpdate) {
+                    if (m_callState != LineCallState.LINECALLSTATE_DIALING || forceUpdate) {
                         // Only one search runs at a time: a running one is aborted before the new
                         // one starts.
                         if (!string.IsNullOrEmpty(m_partnerNumber)) {
@@ -524,7 +524,7 @@ namespace Welralin.ADialer {
             if (btn1.Caption == ADialer.strBtnAnswerText) {
                 // *** we have an incoming call which shall be answered ***
                 if (m_call != null) {
-                    if (LineErr.Success != m_appl.AnswerCall(m_call)) {
+                    if (LineErr.SUCCESS != m_appl.AnswerCall(m_call)) {
                         MessageBox.Show(ADialer.m_resMan.GetString("ResMsg10"), ADialer.strCaptionError);
                     }
                 }
@@ -545,7 +545,7 @@ namespace Welralin.ADialer {
                 m_direction = Direction.outgoing;
                 CTapiCall call;
                 LineErr err = m_appl.MakeCall(out call, strNumber);
-                if (LineErr.Success == err) {
+                if (LineErr.SUCCESS == err) {
                     if (call != null)
                         SetActiveCall(call);	// used for just created calls, for call progress updates
                 } else {
@@ -560,7 +560,7 @@ namespace Welralin.ADialer {
             } else if (btn1.Caption == ADialer.strBtnHangUpText) {
                 // *** we have an established call which shall be terminated ***
                 if (m_call != null) {
-                    if (LineErr.Success != m_appl.DropCall(m_call)) {
+                    if (LineErr.SUCCESS != m_appl.DropCall(m_call)) {
                         MessageBox.Show(ADialer.m_resMan.GetString("ResMsg11"), ADialer.strCaptionError);
                     }
                 }
