@@ -39,6 +39,7 @@ namespace Welralin.Tests
 				FarEnd.Xdotool("type --delay 20 12");
 				FarEnd.Xdotool("key Return");
 				FarEnd.WaitFor(() => pressed.Contains((char)Keys.Enter), "Enter in the number box");
+				FarEnd.Xdotool("mousemove 0 0");
 				Assert.Equal("12", kit.Number);
 				Assert.Equal(2, changed);
 			}

@@ -40,7 +40,7 @@ namespace Welralin.ADialer
 			ADialer.log.Entry(CLog.TraceLevel.eClLevelTrace, "> EdialCommServer.Shutdown");
 			if( null!=_commObjRef )
 			{
-				RemotingServices.Unmarshal( _commObjRef );
+				RemotingServices.Disconnect( (MarshalByRefObject)RemotingServices.Unmarshal( _commObjRef ) );
 				_commObjRef = null;
 			}
 			if( null!=_channel )

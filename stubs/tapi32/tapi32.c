@@ -360,12 +360,30 @@ static void post(int app, DWORD hDevice, DWORD msg, uintptr_t inst, uintptr_t p1
     pthread_cond_broadcast(&g_cv);
 }
 
+/* LINE_REPLY comes a little later than the request, from the switch's own thread */
+typedef struct { int app; DWORD h, id; LONG result; } reply_t;
+
+static void *reply_thread(void *arg)
+{
+    reply_t *r = arg;
+    usleep(20000);
+    pthread_mutex_lock(&g_mx);
+    if (g_apps[r->app].used && !g_apps[r->app].shut && g_apps[r->app].h == r->h)
+        post(r->app, 0, LINE_REPLY, 0, r->id, (DWORD)r->result, 0);
+    pthread_mutex_unlock(&g_mx);
+    free(r);
+    return NULL;
+}
+
 static LONG reply(int app, LONG result)
 {
-    DWORD id = g_nextReq++;
+    reply_t *r = malloc(sizeof(reply_t));
+    r->app = app; r->h = g_apps[app].h; r->id = g_nextReq++; r->result = result;
     if (g_nextReq > 0x7FFFFFFF) g_nextReq = 1;
-    post(app, 0, LINE_REPLY, 0, id, (DWORD)result, 0);
-    return (LONG)id;
+    pthread_t t;
+    pthread_create(&t, NULL, reply_thread, r);
+    pthread_detach(t);
+    return (LONG)r->id;
 }
 
 /* the opens that see a call on its line */
@@ -498,20 +516,46 @@ static void start_control_port(void)
     pthread_detach(t);
 }
 
-/* hidden-window mode: this thread calls the application's callback */
+/* hidden-window mode: one thread of this library calls the applications' callbacks while any
+   such application is initialised; lineShutdown waits while it is inside the shut application's
+   callback */
+static pthread_t g_dispatcher;
+static int g_dispatcherRunning;
+static int g_dispatching = -1;
+
 static void *dispatch_thread(void *arg)
 {
-    app_t *a = arg;
+    (void)arg;
     for (;;) {
         pthread_mutex_lock(&g_mx);
-        while (!a->shut && a->qn == 0) pthread_cond_wait(&g_cv, &g_mx);
-        if (a->shut) { a->used = 0; pthread_mutex_unlock(&g_mx); return NULL; }
+        app_t *a = NULL;
+        for (;;) {
+            int live = 0;
+            for (int i = 0; i < MAX_APPS && !a; i++)
+                if (g_apps[i].used && !g_apps[i].shut && g_apps[i].cb) {
+                    live = 1;
+                    if (g_apps[i].qn) a = &g_apps[i];
+                }
+            if (a) break;
+            if (!live) {
+                g_dispatcherRunning = 0;
+                pthread_mutex_unlock(&g_mx);
+                return NULL;
+            }
+            pthread_cond_wait(&g_cv, &g_mx);
+        }
         LINEMESSAGE m = a->q[a->qh];
         a->qh = (a->qh + 1) % QLEN; a->qn--;
         LINECALLBACK cb = a->cb;
+        g_dispatching = (int)(a - g_apps);
         pthread_mutex_unlock(&g_mx);
         cb(m.hDevice, m.dwMessageID, m.dwCallbackInstance, m.dwParam1, m.dwParam2, m.dwParam3);
+        pthread_mutex_lock(&g_mx);
+        g_dispatching = -1;
+        pthread_cond_broadcast(&g_cv);
+        pthread_mutex_unlock(&g_mx);
     }
+    return NULL;
 }
 
 /* ---------------------------------------------------------------- applications */
@@ -536,9 +580,11 @@ LONG lineInitializeExW(uintptr_t *lphLineApp, uintptr_t hInstance, LINECALLBACK 
     a->h = g_nextApp++;
     if (params->dwOptions == 1) {
         a->cb = callback;
-        pthread_t t;
-        pthread_create(&t, NULL, dispatch_thread, a);
-        pthread_detach(t);
+        if (!g_dispatcherRunning) {
+            g_dispatcherRunning = 1;
+            pthread_create(&g_dispatcher, NULL, dispatch_thread, NULL);
+            pthread_detach(g_dispatcher);
+        }
     }
     *lphLineApp = a->h;
     *lpdwNumDevs = g_ndev;
@@ -604,9 +650,14 @@ LONG lineShutdown(uintptr_t hLineApp)
     for (int i = 0; i < MAX_OPENS; i++)
         if (g_opens[i].used && g_opens[i].app == idx) close_open(&g_opens[i]);
     a->shut = 1;
-    if (!a->cb) a->used = 0;    /* a dispatcher frees its slot itself once it sees shut */
+    if (!pthread_equal(pthread_self(), g_dispatcher))
+        while (g_dispatching == idx) pthread_cond_wait(&g_cv, &g_mx);
+    int eventMode = !a->cb;
+    a->used = 0;
     pthread_cond_broadcast(&g_cv);
     pthread_mutex_unlock(&g_mx);
+    /* like the service's own round trip: the application's lineGetMessage has returned by now */
+    if (eventMode) usleep(100000);
     return 0;
 }
 
