@@ -308,6 +308,45 @@ namespace Welralin.Tests
 				Dialer.Stop(dialer);
 			}
 		}
+
+		[Fact]
+		public void D8_HotkeysDialAnswerAndHangUpUntilTurnedOff()
+		{
+			Configuration config = Dialer.Settings();
+			config.m_bUseHotkeys = true;
+			config.m_hotkeys.makeCall = Keys.Control | Keys.Alt | Keys.D;
+			config.m_hotkeys.answerCall = Keys.Control | Keys.Alt | Keys.A;
+			config.m_hotkeys.dropCall = Keys.Control | Keys.Alt | Keys.H;
+			ADialer dialer = Dialer.Start(config);
+			try
+			{
+				FarEnd.Xdotool("key ctrl+alt+d");
+				FarEnd.WaitFor(() => dialer.PopupWindow.Visible && Kit(dialer).Visible, "the dial kit from the hotkey");
+				dialer.PopupWindow.Hide();
+
+				FarEnd.Send("ring 0 5550123");
+				FarEnd.WaitFor(() => ActiveCall(dialer) != null && ActiveCall(dialer).State == LineCallState.LINECALLSTATE_OFFERING, "the offered call");
+				FarEnd.Xdotool("key ctrl+alt+a");
+				FarEnd.WaitFor(() => ActiveCall(dialer) != null && ActiveCall(dialer).State == LineCallState.LINECALLSTATE_CONNECTED, "the answered call");
+				FarEnd.Xdotool("key ctrl+alt+h");
+				FarEnd.WaitFor(() => dialer.Line.CallCount == 0, "the dropped call");
+				FarEnd.WaitFor(() => !dialer.PopupWindow.Visible, "the popup to hide");
+
+				ConfigForm form = new ConfigForm(dialer, dialer.Config);
+				form.Show();
+				Dialer.Find<CheckBox>(form, "checkUseHotkeys").Checked = false;
+				Dialer.Find<Button>(form, "btnOK").PerformClick();
+				FarEnd.Xdotool("key ctrl+alt+d");
+				DateTime until = DateTime.Now.AddSeconds(1);
+				while (DateTime.Now < until)
+					Application.DoEvents();
+				Assert.False(dialer.PopupWindow.Visible);
+			}
+			finally
+			{
+				Dialer.Stop(dialer);
+			}
+		}
 	}
 
 	/// <summary>

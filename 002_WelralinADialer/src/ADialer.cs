@@ -777,12 +777,62 @@ namespace Welralin.ADialer
 
 		#region hotkeys
 
+		// hotkey ids: dial, answer, hang up
+		private const int HOTKEY_DIAL = 1, HOTKEY_ANSWER = 2, HOTKEY_DROP = 3;
+		private bool m_bHotkeysRegistered;
+
+		/// <summary>
+		/// Registers the configured hotkeys on this window, the old ones unregistered first.
+		/// </summary>
 		private void RegisterHotkeys()
 		{
+			UnregisterHotkeys();
+			if (!m_config.m_bUseHotkeys)
+				return;
+			Keys[] keys = { m_config.m_hotkeys.makeCall, m_config.m_hotkeys.answerCall, m_config.m_hotkeys.dropCall };
+			for (int i = 0; i < keys.Length; i++)
+			{
+				if (keys[i] == Keys.None)
+					continue;
+				uint modifiers = ((keys[i] & Keys.Alt) != 0 ? Win32.MOD_ALT : 0) | ((keys[i] & Keys.Control) != 0 ? Win32.MOD_CONTROL : 0) |
+					((keys[i] & Keys.Shift) != 0 ? Win32.MOD_SHIFT : 0);
+				if (!Win32.RegisterHotKey(Handle, HOTKEY_DIAL + i, modifiers, (uint)(keys[i] & Keys.KeyCode)))
+					log.Entry(CLog.TraceLevel.Warning, "ADialer: hotkey [" + keys[i] + "] could not be registered");
+			}
+			m_bHotkeysRegistered = true;
 		}
 
 		private void UnregisterHotkeys()
 		{
+			if (!m_bHotkeysRegistered)
+				return;
+			for (int id = HOTKEY_DIAL; id <= HOTKEY_DROP; id++)
+				Win32.UnregisterHotKey(Handle, id);
+			m_bHotkeysRegistered = false;
+		}
+
+		protected override void WndProc(ref Message m)
+		{
+			if (m.Msg == Win32.WM_HOTKEY)
+			{
+				log.Entry(CLog.TraceLevel.Info, "ADialer: hotkey [" + m.WParam + "] pressed");
+				CTapiCall call = m_line != null ? m_line.GetActiveCall() : null;
+				switch (m.WParam.ToInt32())
+				{
+					case HOTKEY_DIAL:
+						ShowDialKit();
+						break;
+					case HOTKEY_ANSWER:
+						if (call != null && call.State == LineCallState.LINECALLSTATE_OFFERING && AnswerCall(call) != LineErr.SUCCESS)
+							MessageBox.Show(m_resMan.GetString("ResMsg10"), strCaptionError);
+						break;
+					case HOTKEY_DROP:
+						if (call != null && call.State != LineCallState.LINECALLSTATE_OFFERING && DropCall(call) != LineErr.SUCCESS)
+							MessageBox.Show(m_resMan.GetString("ResMsg11"), strCaptionError);
+						break;
+				}
+			}
+			base.WndProc(ref m);
 		}
 
 		#endregion
