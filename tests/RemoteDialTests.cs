@@ -1,0 +1,113 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading.Tasks;
+using Microsoft.Win32;
+using AddinExpress.SmartTag;
+using Welralin.ADialer;
+using Welralin.ADialer.OfficeSmartTag;
+using Welralin.ATapiLib;
+using Welralin.EdialIntf;
+using Xunit;
+
+namespace Welralin.Tests
+{
+	using ADialer = Welralin.ADialer.ADialer;
+
+	/// <summary>
+	/// The remote dial endpoint (D9) and the smart-tag plug-in (S1-S3).
+	/// </summary>
+	public class RemoteDialTests
+	{
+		private static T Remote<T>(Func<T> call)
+		{
+			// the dialer answers on its UI thread, which is this one: pump it meanwhile
+			Task<T> task = Task.Run(call);
+			FarEnd.WaitFor(() => task.IsCompleted, "the remote call");
+			return task.Result;
+		}
+
+		[Fact]
+		public void D9_ARemoteDialReachesTheLineAndCanDialIsFalseWhileACallIsUp()
+		{
+			Configuration config = Dialer.Settings();
+			ADialer dialer = Dialer.Start(config);
+			try
+			{
+				IEdialIntf remote = (IEdialIntf)Activator.GetObject(typeof(IEdialIntf), "tcp://127.0.0.1:" + config.m_tcpPort + "/eDialComm");
+				Assert.True(Remote(() => remote.IsAlive()));
+				Assert.True(Remote(() => remote.CanDial()));
+				Remote(() => { remote.Dial("+1 (206) 555-0100"); return true; });
+				FarEnd.WaitFor(() => dialer.Line.GetActiveCall() != null && dialer.Line.GetActiveCall().State == LineCallState.LINECALLSTATE_RINGBACK, "RINGBACK");
+				Assert.Equal("912065550100", dialer.Line.GetActiveCall().CalledID.number);
+				Assert.False(Remote(() => remote.CanDial()));
+				FarEnd.Send("hangup 0");
+			}
+			finally
+			{
+				Dialer.Stop(dialer);
+			}
+		}
+
+		[Fact]
+		public void S1_TheRecognizerCommitsTheNumbersOfATextAtTheirPositions()
+		{
+			SmartTagRecognizerImpl recognizer = new SmartTagRecognizerImpl();
+			recognizer.SmartTagInitialize("Welralin.Tests");
+			try
+			{
+				IList<ADXSmartTagTerm> numbers = recognizer.Recognize("Call 555-1234 or +49 (89) 123456 now");
+				Assert.Equal(new[] { "6/8", "18/15" }, numbers.Select(n => n.Start + "/" + n.Length).ToArray());
+				Assert.Empty(recognizer.Recognize("no number here"));
+			}
+			finally
+			{
+				recognizer.SmartTagFinalize();
+			}
+		}
+
+		[Fact]
+		public void S2_CallUsingEdialDialsThroughTheDialerOnThePortInTheRegistry()
+		{
+			Configuration config = Dialer.Settings();
+			ADialer dialer = Dialer.Start(config);
+			try
+			{
+				Process host = Process.Start(new ProcessStartInfo("mono", "SmartTagHost.exe \"Please call 300 today\"")
+					{ UseShellExecute = false, RedirectStandardOutput = true });
+				FarEnd.WaitFor(() => host.HasExited, "the smart tag host");
+				Assert.Contains("phone number at 13, length 3: 300", host.StandardOutput.ReadToEnd());
+				Assert.Equal(0, host.ExitCode);
+				FarEnd.WaitFor(() => dialer.Line.GetActiveCall() != null, "the call from the smart tag");
+				Assert.Equal("300", dialer.Line.GetActiveCall().CalledID.number);
+				FarEnd.Send("hangup 0");
+			}
+			finally
+			{
+				Dialer.Stop(dialer);
+			}
+		}
+
+		[Fact]
+		public void S2_WithNoDialerReachableTheActionSaysItCannotCall()
+		{
+			Configuration config = Dialer.Settings();
+			config.Save();
+			SmartTagRecognizerImpl recognizer = new SmartTagRecognizerImpl();
+			SmartTagActionImpl action = new SmartTagActionImpl();
+			recognizer.SmartTagInitialize("Welralin.Tests");
+			List<string> boxes = new List<string>();
+			try
+			{
+				using (Dialer.CloseMessageBoxes(boxes))
+					action.InvokeVerb(1, "300");
+				Assert.Single(boxes);
+			}
+			finally
+			{
+				recognizer.SmartTagFinalize();
+			}
+		}
+	}
+}
