@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Welralin.ADialer;
@@ -119,6 +120,44 @@ namespace Welralin.Tests
 			{
 				Dialer.Stop(dialer);
 			}
+		}
+
+		[Fact]
+		public void ContactsAreSearchedInTheFoldersTheSettingsChoose()
+		{
+			File.WriteAllLines(Folder("Personal Folders/Contacts/Friends") + "/dan.contact", new[] { "FullName=Dan Friend", "MobileTelephoneNumber=555 98 76" });
+			File.WriteAllLines(Folder("Public Folders/Team") + "/eve.contact", new[] { "FullName=Eve Team", "BusinessTelephoneNumber=555 43 21" });
+			ADialer dialer = Dialer.Start(Dialer.Settings());
+			try
+			{
+				Assert.Null(dialer.FindContact("", "5559876"));
+				dialer.Config.m_outlookSearch = Configuration.EOutlookSearch.searchPrivate;
+				Assert.Equal("Dan Friend", dialer.FindContact("", "5559876").fullName);
+				Assert.Null(dialer.FindContact("", "5554321"));
+
+				using (FoldersForm form = new FoldersForm(dialer))
+				{
+					form.Folders = new string[0];
+					CheckedListBox list = form.Controls.OfType<CheckedListBox>().Single();
+					list.SetItemChecked(list.Items.IndexOf("\\\\Public Folders\\Team"), true);
+					Assert.True(form.Changed);
+					dialer.Config.m_folders = form.Folders;
+				}
+				dialer.Config.m_outlookSearch = Configuration.EOutlookSearch.searchAll;
+				Assert.Equal("Eve Team", dialer.FindContact("", "5554321").fullName);
+				Assert.Null(dialer.FindContact("", "5559876"));
+			}
+			finally
+			{
+				Dialer.Stop(dialer);
+			}
+		}
+
+		private static string Folder(string path)
+		{
+			string dir = Path.Combine(Dialer.OutlookDir, path);
+			Directory.CreateDirectory(dir);
+			return dir;
 		}
 	}
 }
