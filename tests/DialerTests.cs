@@ -136,8 +136,8 @@ namespace Welralin.Tests
 
 				Kit(dialer).Number = "+1 (425) 555-0100";
 				Button(dialer).PerformClick();
-				FarEnd.WaitFor(() => ActiveCall(dialer) != null && ActiveCall(dialer).State == LineCallState.LINECALLSTATE_RINGBACK, "RINGBACK");
-				Assert.Equal("95550100", ActiveCall(dialer).CalledID.number);
+				FarEnd.WaitFor(() => ActiveCall(dialer) != null && ActiveCall(dialer).State == LineCallState.LINECALLSTATE_RINGBACK &&
+					ActiveCall(dialer).CalledID.number == "95550100", "RINGBACK to the translated number");
 				FarEnd.WaitFor(() => dialer.GetCallsForCallList(CallList.CallListType.redial).Count == 1, "the redial entry");
 				Assert.Equal("5550100", ((CallList.CallListItem)dialer.GetCallsForCallList(CallList.CallListType.redial)[0]).strNumber);
 				Assert.False(dialer.CheckMakeCall());
@@ -215,8 +215,7 @@ namespace Welralin.Tests
 				Toolbar(window, 1);
 				Assert.NotNull(dialer.FindContact("", "100"));
 				Toolbar(window, 0);
-				FarEnd.WaitFor(() => ActiveCall(dialer) != null, "the call from the list");
-				Assert.Equal("100", ActiveCall(dialer).CalledID.number);
+				FarEnd.WaitFor(() => ActiveCall(dialer) != null && ActiveCall(dialer).CalledID.number == "100", "the call from the list");
 				FarEnd.Send("hangup 0");
 
 				dialer.ShowCallList(CallList.CallListType.answeredCalls, false);

@@ -39,8 +39,8 @@ namespace Welralin.Tests
 				Assert.True(Remote(() => remote.IsAlive()));
 				Assert.True(Remote(() => remote.CanDial()));
 				Remote(() => { remote.Dial("+1 (206) 555-0100"); return true; });
-				FarEnd.WaitFor(() => dialer.Line.GetActiveCall() != null && dialer.Line.GetActiveCall().State == LineCallState.LINECALLSTATE_RINGBACK, "RINGBACK");
-				Assert.Equal("912065550100", dialer.Line.GetActiveCall().CalledID.number);
+				FarEnd.WaitFor(() => dialer.Line.GetActiveCall() != null && dialer.Line.GetActiveCall().State == LineCallState.LINECALLSTATE_RINGBACK &&
+					dialer.Line.GetActiveCall().CalledID.number == "912065550100", "RINGBACK to the translated number");
 				Assert.False(Remote(() => remote.CanDial()));
 				FarEnd.Send("hangup 0");
 			}
@@ -79,8 +79,7 @@ namespace Welralin.Tests
 				FarEnd.WaitFor(() => host.HasExited, "the smart tag host");
 				Assert.Contains("phone number at 13, length 3: 300", host.StandardOutput.ReadToEnd());
 				Assert.Equal(0, host.ExitCode);
-				FarEnd.WaitFor(() => dialer.Line.GetActiveCall() != null, "the call from the smart tag");
-				Assert.Equal("300", dialer.Line.GetActiveCall().CalledID.number);
+				FarEnd.WaitFor(() => dialer.Line.GetActiveCall() != null && dialer.Line.GetActiveCall().CalledID.number == "300", "the call from the smart tag");
 				FarEnd.Send("hangup 0");
 			}
 			finally

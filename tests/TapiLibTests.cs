@@ -106,7 +106,7 @@ namespace Welralin.Tests
 				CTapiCall call;
 				Assert.Equal(LineErr.SUCCESS, line.MakeCall(out call, "5550100", 0, IntPtr.Zero));
 				Assert.NotNull(call);
-				FarEnd.WaitFor(() => call.State == LineCallState.LINECALLSTATE_RINGBACK, "RINGBACK");
+				FarEnd.WaitFor(() => { lock (states) return states.Count == 4; }, "the call states up to RINGBACK");
 				Assert.Equal("5550100", call.CalledID.number);
 				lock (states)
 					Assert.Equal(new[] { LineCallState.LINECALLSTATE_DIALTONE, LineCallState.LINECALLSTATE_DIALING,
