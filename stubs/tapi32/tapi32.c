@@ -366,7 +366,7 @@ typedef struct { int app; DWORD h, id; LONG result; } reply_t;
 static void *reply_thread(void *arg)
 {
     reply_t *r = arg;
-    usleep(20000);
+    usleep(50000);
     pthread_mutex_lock(&g_mx);
     if (g_apps[r->app].used && !g_apps[r->app].shut && g_apps[r->app].h == r->h)
         post(r->app, 0, LINE_REPLY, 0, r->id, (DWORD)r->result, 0);
@@ -894,7 +894,7 @@ static void call_progress_step(DWORD h, DWORD from, DWORD to)
 static void *dial_thread(void *arg)
 {
     DWORD h = (DWORD)(uintptr_t)arg;
-    usleep(50000);
+    usleep(80000);
     call_progress_step(h, CS_DIALTONE, CS_DIALTONE);
     usleep(50000);
     call_progress_step(h, CS_DIALTONE, CS_DIALING);
