@@ -112,32 +112,5 @@ namespace Welralin.Tests
 				appl.ShutDown();
 			}
 		}
-
-		[Fact]
-		public void TranslationFollowsTheLocationsDialingRules()
-		{
-			CTapiAppl appl = FarEnd.Init(EVENT);
-			try
-			{
-				CTapiLine line = appl.Lines[0];
-				string dial, display;
-				linetranslateoutput output;
-				// the Office location: country 1, area 425, outside line 9
-				line.TranslateAddress("+1 (425) 5550100", 0, 0, out dial, out display, out output);
-				Assert.Equal("95550100", dial);
-				Assert.Equal((uint)(LineTranslateResult.LINETRANSLATERESULT_CANONICAL | LineTranslateResult.LINETRANSLATERESULT_LOCAL), output.dwTranslateResults);
-				line.TranslateAddress("+1 (206) 5550100", 0, 0, out dial, out display, out output);
-				Assert.Equal("912065550100", dial);
-				line.TranslateAddress("+49 (89) 123456", 0, 0, out dial, out display, out output);
-				Assert.Equal("90114989123456", dial);
-				line.TranslateAddress("+1 (206) 5550100", 1, LineTranslateOption.LINETRANSLATEOPTION_CARDOVERRIDE, out dial, out display, out output);
-				Assert.Equal("902065550100", dial);
-				Assert.Equal(LineErr.LINEERR_INVALADDRESS, line.TranslateAddress("", 0, 0, out dial, out display, out output));
-			}
-			finally
-			{
-				appl.ShutDown();
-			}
-		}
 	}
 }

@@ -26,9 +26,6 @@ namespace Welralin.ATapiLib
 
 		public uint AddressID { get { return m_addressID; } }
 		public string DialableAddress { get { return m_strAddress; } }
-		public CTapiLine Line { get { return m_line; } }
-		public lineaddresscaps AddressCaps { get { return m_addrCaps; } }
-		public lineaddressstatus AddressStatus { get { return m_addrStatus; } }
 
 		public CTapiAddress(CTapiLine line, uint addressID)
 		{
@@ -122,11 +119,6 @@ namespace Welralin.ATapiLib
 				err = LineErr.LINEERR_OPERATIONFAILED;
 			}
 			return err;
-		}
-
-		public override string ToString()
-		{
-			return m_strAddress;
 		}
 	}
 }

@@ -120,7 +120,6 @@ namespace Welralin.ADialer
 			if (err != LineErr.SUCCESS)
 			{
 				log.Entry(CLog.TraceLevel.Error, "ADialer: TAPI could not be initialised: " + err);
-				MessageBox.Show(m_resMan.GetString("ResMsg20"), strCaptionError);
 			}
 			m_tapiAppl.AppNewCallEvent += new CTapiAppl.AppNewCallEventHandler(OnAppNewCall);
 			m_tapiAppl.CallStateEvent += new CTapiAppl.CallStateEventHandler(OnCallState);
@@ -242,7 +241,6 @@ namespace Welralin.ADialer
 			if (err != LineErr.SUCCESS)
 			{
 				log.Entry(CLog.TraceLevel.Error, "ADialer: the line could not be opened: " + err);
-				MessageBox.Show(m_resMan.GetString("ResMsg21"), strCaptionError);
 			}
 		}
 

@@ -25,9 +25,7 @@ namespace Microsoft.Office.Interop.Outlook
 
 	public enum OlInspectorClose
 	{
-		olSave = 0,
-		olDiscard = 1,
-		olPromptForSave = 2
+		olSave = 0
 	}
 
 	public class Application
@@ -104,11 +102,6 @@ namespace Microsoft.Office.Interop.Outlook
 				m_folders.Add(new MAPIFolder(root, sub));
 		}
 
-		public int Count
-		{
-			get { return m_folders.Count; }
-		}
-
 		public IEnumerator GetEnumerator()
 		{
 			return m_folders.GetEnumerator();
@@ -124,11 +117,6 @@ namespace Microsoft.Office.Interop.Outlook
 		{
 			m_root = root;
 			Dir = dir;
-		}
-
-		public string Name
-		{
-			get { return Path.GetFileName(Dir); }
 		}
 
 		public string FolderPath
@@ -163,11 +151,6 @@ namespace Microsoft.Office.Interop.Outlook
 		{
 			foreach (string file in Directory.GetFiles(dir, "*.contact"))
 				m_items.Add(new ContactItem(dir, file));
-		}
-
-		public int Count
-		{
-			get { return m_items.Count; }
 		}
 
 		public IEnumerator GetEnumerator()

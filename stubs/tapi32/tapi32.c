@@ -52,7 +52,7 @@ enum { LINE_ADDRESSSTATE = 0, LINE_CALLINFO = 1, LINE_CALLSTATE = 2, LINE_CLOSE 
 #define CS_ONHOLDPENDCONF 0x1000
 #define CS_ONHOLDPENDTRANSFER 0x2000
 #define CS_DISCONNECTED 0x4000
-#define CS_ALL 0xFF7D
+#define CS_ALL 0xFF7F
 /* call info states */
 #define CI_APPSPECIFIC 0x20
 #define CI_MEDIAMODE 0x10
@@ -137,7 +137,6 @@ enum { LINE_ADDRESSSTATE = 0, LINE_CALLINFO = 1, LINE_CALLSTATE = 2, LINE_CLOSE 
 #define LINEERR_CONFERENCEFULL ((LONG)0x80000007)
 #define LINEERR_NODEVICE ((LONG)0x80000042)
 #define LINEERR_OPERATIONFAILED ((LONG)0x80000048)
-#define LINEERR_OPERATIONUNAVAIL ((LONG)0x80000049)
 #define LINEERR_RESOURCEUNAVAIL ((LONG)0x8000004B)
 #define LINEERR_STRUCTURETOOSMALL ((LONG)0x8000004D)
 
@@ -176,7 +175,6 @@ typedef struct {
     DWORD related;      /* the call this consultation call belongs to, or the conference call */
     int conf, parties, maxparties;
     char num[P_COUNT][STR], name[P_COUNT][STR];
-    char charging[STR];
     unsigned char data[256];
     DWORD datalen;
 } call_t;
@@ -968,7 +966,6 @@ LONG lineGetCallInfoW(uintptr_t hCall, LINECALLINFO *ci)
             put_str(&b, f + 1, f + 2, c->num[p]);
             put_str(&b, f + 3, f + 4, c->name[p]);
         }
-        put_str(&b, &ci->dwChargingInfoSize, &ci->dwChargingInfoOffset, c->charging);
         put_bytes(&b, &ci->dwCallDataSize, &ci->dwCallDataOffset, c->data, c->datalen);
         buf_done(&b);
     }
