@@ -26,6 +26,7 @@
 #include <netinet/in.h>
 #include <arpa/inet.h>
 #include "tapi_structs.h"
+#include "../utf16.h"
 
 typedef int32_t LONG;
 typedef uint16_t WCHAR;
@@ -53,6 +54,7 @@ enum { LINE_ADDRESSSTATE = 0, LINE_CALLINFO = 1, LINE_CALLSTATE = 2, LINE_CLOSE 
 #define CS_ONHOLDPENDTRANSFER 0x2000
 #define CS_DISCONNECTED 0x4000
 #define CS_ALL 0xFF7F
+#define CS_ACTIVE (CS_ALL & ~(CS_IDLE | CS_ONHOLD | CS_ONHOLDPENDCONF | CS_ONHOLDPENDTRANSFER))
 /* call info states */
 #define CI_APPSPECIFIC 0x20
 #define CI_MEDIAMODE 0x10
@@ -229,22 +231,6 @@ static void init_switch(void)
 }
 
 static size_t wlen(const WCHAR *w) { size_t n = 0; while (w && w[n]) n++; return n; }
-
-/* UTF-16 to UTF-8 */
-static void w2u(const WCHAR *w, char *out, size_t outsz)
-{
-    size_t o = 0;
-    for (size_t i = 0; w && w[i] && o + 4 < outsz; i++) {
-        uint32_t c = w[i];
-        if (c >= 0xD800 && c < 0xDC00 && w[i + 1] >= 0xDC00 && w[i + 1] < 0xE000)
-            c = 0x10000 + ((c - 0xD800) << 10) + (w[++i] - 0xDC00);
-        if (c < 0x80) out[o++] = (char)c;
-        else if (c < 0x800) { out[o++] = 0xC0 | (c >> 6); out[o++] = 0x80 | (c & 0x3F); }
-        else if (c < 0x10000) { out[o++] = 0xE0 | (c >> 12); out[o++] = 0x80 | ((c >> 6) & 0x3F); out[o++] = 0x80 | (c & 0x3F); }
-        else { out[o++] = 0xF0 | (c >> 18); out[o++] = 0x80 | ((c >> 12) & 0x3F); out[o++] = 0x80 | ((c >> 6) & 0x3F); out[o++] = 0x80 | (c & 0x3F); }
-    }
-    out[o] = 0;
-}
 
 /* UTF-8 to UTF-16, returns the number of code units written (no NUL) */
 static size_t u2w(const char *s, WCHAR *out)
@@ -757,7 +743,7 @@ LONG lineGetLineDevStatusW(uintptr_t hLine, LINEDEVSTATUS *st)
         buf_init(&b, st, sizeof(LINEDEVSTATUS));
         for (int i = 0; i < MAX_OPENS; i++)
             if (g_opens[i].used && g_opens[i].dev == o->dev) { st->dwNumOpens++; st->dwOpenMediaModes |= g_opens[i].media; }
-        st->dwNumActiveCalls = count_calls(o->dev, CS_ALL & ~(CS_IDLE | CS_ONHOLD | CS_ONHOLDPENDCONF | CS_ONHOLDPENDTRANSFER));
+        st->dwNumActiveCalls = count_calls(o->dev, CS_ACTIVE);
         st->dwNumOnHoldCalls = count_calls(o->dev, CS_ONHOLD);
         st->dwNumOnHoldPendCalls = count_calls(o->dev, CS_ONHOLDPENDCONF | CS_ONHOLDPENDTRANSFER);
         st->dwLineFeatures = st->dwNumActiveCalls ? 0 : 0x8;
@@ -818,7 +804,7 @@ LONG lineGetAddressStatusW(uintptr_t hLine, DWORD addr, LINEADDRESSSTATUS *st)
     if (!r) {
         buf_t b;
         buf_init(&b, st, sizeof(LINEADDRESSSTATUS));
-        st->dwNumActiveCalls = count_calls(o->dev, CS_ALL & ~(CS_IDLE | CS_ONHOLD | CS_ONHOLDPENDCONF | CS_ONHOLDPENDTRANSFER));
+        st->dwNumActiveCalls = count_calls(o->dev, CS_ACTIVE);
         st->dwNumOnHoldCalls = count_calls(o->dev, CS_ONHOLD);
         st->dwNumOnHoldPendCalls = count_calls(o->dev, CS_ONHOLDPENDCONF | CS_ONHOLDPENDTRANSFER);
         st->dwNumInUse = st->dwNumActiveCalls ? 1 : 0;
@@ -911,7 +897,7 @@ LONG lineMakeCallW(uintptr_t hLine, uintptr_t *lphCall, const WCHAR *dest, DWORD
     open_t *o = find_open(hLine);
     LONG r = o ? 0 : LINEERR_INVALLINEHANDLE;
     if (!r && !(o->priv & PRIV_OWNER) && o->priv != PRIV_NONE) r = LINEERR_INVALCALLPRIVILEGE;
-    if (!r && count_calls(o->dev, CS_ALL & ~(CS_IDLE | CS_ONHOLD | CS_ONHOLDPENDCONF | CS_ONHOLDPENDTRANSFER | CS_CONFERENCED)))
+    if (!r && count_calls(o->dev, CS_ACTIVE & ~CS_CONFERENCED))
         r = LINEERR_RESOURCEUNAVAIL;
     call_t *c = NULL;
     if (!r && !(c = new_call(o->dev, o->app, ORIGIN_OUTBOUND, CS_DIALTONE))) r = LINEERR_RESOURCEUNAVAIL;

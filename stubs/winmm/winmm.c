@@ -13,6 +13,8 @@
 #include <time.h>
 #include <unistd.h>
 
+#include "../utf16.h"
+
 #define SND_ASYNC 0x0001
 #define SND_LOOP 0x0008
 #define SND_FILENAME 0x00020000
@@ -86,17 +88,7 @@ int PlaySoundW(const uint16_t *sound, void *hmod, uint32_t flags)
     if (!(flags & SND_FILENAME)) return 0;
 
     char path[4096];
-    size_t o = 0;
-    for (size_t i = 0; sound[i] && o + 4 < sizeof(path); i++) {
-        uint32_t c = sound[i];
-        if (c >= 0xD800 && c < 0xDC00 && sound[i + 1] >= 0xDC00 && sound[i + 1] < 0xE000)
-            c = 0x10000 + ((c - 0xD800) << 10) + (sound[++i] - 0xDC00);
-        if (c < 0x80) path[o++] = (char)c;
-        else if (c < 0x800) { path[o++] = 0xC0 | (c >> 6); path[o++] = 0x80 | (c & 0x3F); }
-        else if (c < 0x10000) { path[o++] = 0xE0 | (c >> 12); path[o++] = 0x80 | ((c >> 6) & 0x3F); path[o++] = 0x80 | (c & 0x3F); }
-        else { path[o++] = 0xF0 | (c >> 18); path[o++] = 0x80 | ((c >> 12) & 0x3F); path[o++] = 0x80 | ((c >> 6) & 0x3F); path[o++] = 0x80 | (c & 0x3F); }
-    }
-    path[o] = 0;
+    w2u(sound, path, sizeof(path));
     long ms = wav_length(path);
     if (ms < 0) return 0;
     if (ms == 0) ms = 1;
