@@ -83,7 +83,13 @@ namespace Welralin.Tests
 
 				string added = FarEnd.Send("addline");
 				Assert.StartsWith("OK ", added);
-				Assert.Equal("OK", FarEnd.Send("removeline " + added.Substring(3)));
+				int id = int.Parse(added.Substring(3));
+				FarEnd.WaitFor(() => { lock (seen) return seen.Contains("appl:create"); }, "LINE_CREATE");
+				Assert.Equal((uint)id, appl.Lines[id].DeviceID);
+				CTapiLine addedLine = FarEnd.Open(appl, id);
+				Assert.Equal("OK", FarEnd.Send("ring " + id + " 5550155"));
+				FarEnd.WaitFor(() => addedLine.CallCount == 1 && addedLine.Calls[0].State == LineCallState.LINECALLSTATE_OFFERING, "the call offered on the added line");
+				Assert.Equal("OK", FarEnd.Send("removeline " + id));
 				FarEnd.WaitFor(() => { lock (seen) return seen.Contains("appl:remove"); }, "LINE_REMOVE");
 				Assert.Contains("appl:create", seen);
 				FarEnd.Send("hangup 0");
@@ -274,6 +280,7 @@ namespace Welralin.Tests
 				Assert.Equal(3, countries.Length);
 				Assert.Equal(LineErr.SUCCESS, appl.GetCountry(49, 0x00020000, out countries));
 				Assert.Equal("00EFG", Assert.Single(countries).internationalRule);
+				Assert.Equal("Germany", countries[0].countryName);
 
 				CTapiAppl.LineLocationEntry loc = appl.GetCurrentLocation();
 				Assert.Equal("425", loc.cityCode);

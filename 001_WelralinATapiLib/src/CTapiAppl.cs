@@ -767,6 +767,12 @@ namespace Welralin.ATapiLib
 								countries[i].dwCountryCode = lce.dwCountryCode;
 								countries[i].dwNextCountryID = lce.dwNextCountryID;
 
+								if (lce.dwCountryNameSize != 0) 
+									countries[i].countryName = Tapi32.GetString(new IntPtr(linetranslatecaps_ptr.ToInt64()	+
+										lce.dwCountryNameOffset),
+										(int)lce.dwCountryNameSize, 
+										StringFormat.STRINGFORMAT_UNICODE);
+
 								if (lce.dwSameAreaRuleSize != 0) 
 									countries[i].sameAreaRule = Tapi32.GetString(new IntPtr(linetranslatecaps_ptr.ToInt64()	+
 										lce.dwSameAreaRuleOffset),
@@ -1004,12 +1010,14 @@ namespace Welralin.ATapiLib
 		{
 			// if the line could not be found, TAPI has added a new line, so we must create it
 			CTapiLine line = null;
-			// A line object is built only for a device ID at or past the end of m_arrLines. It is
-			// not added to the array, so Lines and GetLineByHandle do not see it. Listeners run
-			// before OnDynamicLineCreate.
+			// A line object is built only for a device ID at or past the end of m_arrLines. TAPI
+			// gives a new line the next device ID, so it is appended and its index still equals
+			// its device ID. Listeners run before OnDynamicLineCreate.
 			if (m_arrLines.Length <= e.m_deviceID)
 			{
 				line = new CTapiLine(this, e.m_deviceID);
+				Array.Resize(ref m_arrLines, m_arrLines.Length + 1);
+				m_arrLines[m_arrLines.Length - 1] = line;
 			}
 
 			if (LineCreateEvent != null)

@@ -335,10 +335,10 @@ namespace Welralin.ATapiLib
                     // Only SUCCESS is checked here, because lineGetCallStatus is synchronous.
                     if (result == LineErr.SUCCESS)
                     {
-                        // This loop finishes only when the needed size is strictly below the
-                        // offered size. When it does, the cached call state is refreshed from the
-                        // status. m_state is otherwise changed only through SetState.
-                        if (m_callStatus.dwNeededSize < neededSize)
+                        // This loop finishes once the needed size fits the offered size. When
+                        // it does, the cached call state is refreshed from the status. m_state
+                        // is otherwise changed only through SetState.
+                        if (m_callStatus.dwNeededSize <= neededSize)
                         {
                             log.Entry(CLog.TraceLevel.Trace, "...new call state [" + m_callStatus.dwCallState + "]");
                             // Refreshing m_state here also changes what IsActive and ToString
