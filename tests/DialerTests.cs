@@ -218,6 +218,14 @@ namespace Welralin.Tests
 				FarEnd.WaitFor(() => ActiveCall(dialer) != null && ActiveCall(dialer).CalledID.number == "100", "the call from the list");
 				FarEnd.Send("hangup 0");
 
+				// the buttons follow the selection; deleting the last entry leaves nothing to work
+				ToolBarButton[] buttons = window.Controls.OfType<ToolBar>().Single().Buttons.Cast<ToolBarButton>().ToArray();
+				list.Items[0].Selected = true;
+				Assert.All(buttons, b => Assert.True(b.Enabled));
+				Toolbar(window, 2);
+				Assert.Empty(list.Items);
+				Assert.All(buttons, b => Assert.False(b.Enabled));
+
 				dialer.ShowCallList(CallList.CallListType.answeredCalls, false);
 				Assert.Null(dialer.CallListWindow(CallList.CallListType.answeredCalls));
 			}

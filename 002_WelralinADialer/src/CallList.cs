@@ -291,6 +291,7 @@ namespace Welralin.ADialer
 
         private void listCalls_SelectedIndexChanged(object sender, System.EventArgs e)
         {
+            listCalls_Click(sender, e);
         }
 
 
