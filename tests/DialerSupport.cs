@@ -92,9 +92,9 @@ namespace Welralin.Tests
 
 		/// <summary>
 		/// Closes each message box the dialer shows on this thread, as its user would with OK,
-		/// and keeps its caption.
+		/// and keeps its caption and, when asked, its text.
 		/// </summary>
-		public static System.Windows.Forms.Timer CloseMessageBoxes(List<string> captions)
+		public static System.Windows.Forms.Timer CloseMessageBoxes(List<string> captions, List<string> texts = null)
 		{
 			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
 			timer.Interval = 100;
@@ -103,6 +103,8 @@ namespace Welralin.Tests
 				foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
 				{
 					captions.Add(box.Text);
+					if (texts != null)
+						texts.Add((string)box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box));
 					box.Close();
 				}
 			};

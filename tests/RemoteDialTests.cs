@@ -89,19 +89,19 @@ namespace Welralin.Tests
 		}
 
 		[Fact]
-		public void S2_WithNoDialerReachableTheActionSaysItCannotCall()
+		public void S2_WithNoDialerReachableTheActionSaysTheConnectionIsNotAvailable()
 		{
 			Configuration config = Dialer.Settings();
 			config.Save();
 			SmartTagRecognizerImpl recognizer = new SmartTagRecognizerImpl();
 			SmartTagActionImpl action = new SmartTagActionImpl();
 			recognizer.SmartTagInitialize("Welralin.Tests");
-			List<string> boxes = new List<string>();
+			List<string> texts = new List<string>();
 			try
 			{
-				using (Dialer.CloseMessageBoxes(boxes))
+				using (Dialer.CloseMessageBoxes(new List<string>(), texts))
 					action.InvokeVerb(1, "300");
-				Assert.Single(boxes);
+				Assert.Equal(new[] { "Connection to Welralin eDial is not available" }, texts);
 			}
 			finally
 			{

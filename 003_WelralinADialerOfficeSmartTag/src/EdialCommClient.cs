@@ -86,8 +86,8 @@ namespace Welralin.ADialer.OfficeSmartTag
 
 			try 
 			{
-				// A failed call leaves b false, so callers cannot tell a busy dialer from a
-				// missing one.
+				// A failed call leaves b false; callers ask IsAlive first to tell a missing
+				// dialer from a busy one.
 				b = _eDialIntf.CanDial();
 			}
 			catch (Exception ex) 

@@ -142,8 +142,8 @@ namespace Welralin.ADialer.OfficeSmartTag
 			}
 			catch (Exception ex)
 			{
-				// Only exceptions thrown by Dial reach here, so this message appears only after
-				// CanDial already succeeded.
+				// Only exceptions thrown by Dial reach here: the dialer was lost after IsAlive
+				// and CanDial succeeded.
 				MessageBox.Show("Connection to Welralin eDial is not available");
 				Trace.WriteLine("Exception in EdialCommClient.Dial: " + ex.Message + ex.StackTrace);
 			}
@@ -152,9 +152,13 @@ namespace Welralin.ADialer.OfficeSmartTag
 
     private void adxSmartTagAction1_Click(object sender, AddinExpress.SmartTag.ADXSmartTagActionEventArgs e)
     {
-			// CanDial swallows connection errors, so an unreachable dialer also ends in this
-			// message rather than the connection one.
-			if (eDialComm.CanDial())
+			// CanDial swallows connection errors, so IsAlive is asked first to tell an
+			// unreachable dialer from one that cannot make calls right now.
+			if (!eDialComm.IsAlive())
+			{
+				MessageBox.Show("Connection to Welralin eDial is not available");
+			}
+			else if (eDialComm.CanDial())
 			{
 				DialNumber(e.Text);
 			}
