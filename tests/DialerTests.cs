@@ -218,7 +218,7 @@ namespace Welralin.Tests
 				FarEnd.WaitFor(() => ActiveCall(dialer) != null && ActiveCall(dialer).CalledID.number == "100", "the call from the list");
 				FarEnd.Send("hangup 0");
 
-				// the buttons follow the selection; deleting the last entry leaves nothing to work
+				// the buttons follow the selection; deleting the last entry disables them all
 				ToolBarButton[] buttons = window.Controls.OfType<ToolBar>().Single().Buttons.Cast<ToolBarButton>().ToArray();
 				list.Items[0].Selected = true;
 				Assert.All(buttons, b => Assert.True(b.Enabled));

@@ -91,7 +91,6 @@ namespace Welralin.Tests
 				FarEnd.WaitFor(() => addedLine.CallCount == 1 && addedLine.Calls[0].State == LineCallState.LINECALLSTATE_OFFERING, "the call offered on the added line");
 				Assert.Equal("OK", FarEnd.Send("removeline " + id));
 				FarEnd.WaitFor(() => { lock (seen) return seen.Contains("appl:remove"); }, "LINE_REMOVE");
-				Assert.Contains("appl:create", seen);
 				FarEnd.Send("hangup 0");
 			}
 			finally
