@@ -34,6 +34,17 @@ namespace Welralin.Tests
 			appl.OnLineReplyEvent(new CTapiAppl.LineReplyEventArgs(42, 0));
 			Assert.True(appl.AddRequest(42).IsCompleted());
 			Assert.Equal(LineErr.SUCCESS, appl.AddRequest(42).WaitToComplete());
+
+			// replies on the event thread race the callers adding the same request IDs, in step
+			Barrier together = new Barrier(2);
+			Exception failure = null;
+			Action<Action<uint>> inStep = act => { for (uint id = 100; id < 20100; id++) { if (id % 10 == 0 && !together.SignalAndWait(1000)) return; act(id); } };
+			Thread replies = new Thread(() => { try { inStep(id => appl.OnLineReplyEvent(new CTapiAppl.LineReplyEventArgs(id, 0))); } catch (Exception x) { failure = x; } });
+			replies.Start();
+			try { inStep(id => appl.AddRequest(id)); } catch (Exception x) { failure = x; }
+			replies.Join();
+			Assert.Null(failure);
+			Assert.Equal(20002, appl.Requests.Length);
 		}
 
 		[Fact]

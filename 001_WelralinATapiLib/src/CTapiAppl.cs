@@ -323,6 +323,8 @@ namespace Welralin.ATapiLib
 							// the custom thread bahaves better than the GC thread
 							m_eventThread = new Thread(new ThreadStart(LineEventProc));
 							m_eventThread.Name = "ATapiLibEventThread";
+							// a background thread does not keep the process alive without ShutDown
+							m_eventThread.IsBackground = true;
 							m_eventThread.Start();
 						}
 					}
@@ -334,6 +336,7 @@ namespace Welralin.ATapiLib
 				catch(Exception eX)
 				{
 					log.Exception(eX);
+					tapiErr = LineErr.LINEERR_OPERATIONFAILED;
 				}
 
 				// init line devices for our application
@@ -483,7 +486,8 @@ namespace Welralin.ATapiLib
 
 			// Keys must stay UInt32. Hashtable compares boxed keys with Equals, so a boxed int of
 			// the same value would not match. A request stored earlier by OnLineReplyEvent is
-			// returned as it is.
+			// returned as it is. The lock keeps OnLineReplyEvent from adding the same ID in between.
+			lock (this.m_requests)
 			if (!this.m_requests.Contains(reqID))
 			{
 				request = new CTapiRequest(this, reqID);
@@ -1073,15 +1077,19 @@ namespace Welralin.ATapiLib
 		/// <param name="e"></param>
 		public virtual void OnLineReplyEvent(LineReplyEventArgs e)
 		{
-			CTapiRequest request = this.GetRequest(e.m_requestID);
+			CTapiRequest request;
 
 			// A reply can arrive on the event thread before the caller of the asynchronous
 			// function has called AddRequest. Creating the request here keeps the result, and
 			// AddRequest later finds it already completed.
-			if (request == null)
+			lock (this.m_requests)
 			{
-				request = new CTapiRequest(this, e.m_requestID);
-				this.m_requests.Add(e.m_requestID, request);
+				request = this.GetRequest(e.m_requestID);
+				if (request == null)
+				{
+					request = new CTapiRequest(this, e.m_requestID);
+					this.m_requests.Add(e.m_requestID, request);
+				}
 			}
 
 			// The request is completed before listeners run, so they see its final status.
