@@ -1458,6 +1458,7 @@ namespace Welralin.ADialer
             this.panelBottom.Controls.Add(this.btnApply);
             this.panelBottom.Controls.Add(this.btnOK);
             this.panelBottom.Controls.Add(this.btnCancel);
+            this.panelBottom.CausesValidation = false;
             this.panelBottom.Dock = System.Windows.Forms.DockStyle.Bottom;
             this.panelBottom.Location = new System.Drawing.Point(0, 309);
             this.panelBottom.Name = "panelBottom";
@@ -1485,6 +1486,7 @@ namespace Welralin.ADialer
             // 
             // btnCancel
             // 
+            this.btnCancel.CausesValidation = false;
             this.btnCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
             this.btnCancel.Location = new System.Drawing.Point(336, 12);
             this.btnCancel.Name = "btnCancel";
@@ -1591,6 +1593,8 @@ namespace Welralin.ADialer
 
         private void btnCancel_Click(object sender, System.EventArgs e)
         {
+            // the discarded edits are not validated on closing
+            editSound.CausesValidation = false;
             Close();
         }
 
@@ -1877,6 +1881,7 @@ namespace Welralin.ADialer
                 m_folders = foldersForm.Folders;
                 Changed = true;
             }
+            foldersForm.Dispose();
         }
 
         private void checkAutoCloseContact_CheckedChanged(object sender, System.EventArgs e)

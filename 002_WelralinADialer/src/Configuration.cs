@@ -94,7 +94,7 @@ namespace Welralin.ADialer
 				m_bConnOutlookIn = (int)key.GetValue(VAL_OUTLOOK_CONN_IN, 1) != 0;
 				m_bConnOutlookOut = (int)key.GetValue(VAL_OUTLOOK_CONN_OUT, 1) != 0;
 				m_bAutoOpenContact = (int)key.GetValue(VAL_AUTO_OPEN_CONTACT, 0) != 0;
-				m_bAutoCloseContact = (int)key.GetValue(VAL_AUTO_CLOSE_CONTACT, 0) != 0;
+				m_bAutoCloseContact = (int)key.GetValue(VAL_AUTO_CLOSE_CONTACT, 1) != 0;
 				m_autoCloseContactTime = (int)key.GetValue(VAL_AUTO_CLOSE_CONTACT_TIME, 60);
 				m_deviceID = (int)key.GetValue(VAL_LINE_ID, 0);
 				m_locationID = (int)key.GetValue(VAL_LOCATION_ID, 0);

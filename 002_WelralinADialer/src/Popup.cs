@@ -193,8 +193,8 @@ namespace Welralin.ADialer {
                     m_contact = null;
                     m_direction = Direction.unknown;
                     // When the call ends, a pending contact search is stopped so its result is not
-                    // applied to the cleared fields.
-                    if (m_searchThread != null) { m_searchThread.Abort(); m_searchThread = null; }
+                    // applied to the cleared fields. The field is read once, as the ending search clears it.
+                    if (m_searchThread != null) { m_searchThread?.Abort(); m_searchThread = null; }
                     break;
                 case LineCallState.LINECALLSTATE_OFFERING:
                     m_direction = Direction.incoming;
@@ -348,7 +348,7 @@ namespace Welralin.ADialer {
                         // one starts.
                         if (!string.IsNullOrEmpty(m_partnerNumber)) {
                             if (m_searchThread != null) {
-                                m_searchThread.Abort();
+                                m_searchThread?.Abort();	// read once, as the ending search clears it
                                 m_searchThread = null;
                             }
                             m_searchThread = new Thread(new ThreadStart(SearchThread));
@@ -373,11 +373,12 @@ namespace Welralin.ADialer {
             log.Entry(CLog.TraceLevel.diagnostics, "=== SearchThread: started [" + partnerNumber + "/" + partnerName + "]...");
             m_appl.InitOutlookConnection();
             try {
-                m_contact = m_appl.FindContact(partnerName, partnerNumber);
-                if (m_contact != null) {
-                    log.Entry(CLog.TraceLevel.diagnostics, "=== SearchThread: found outlook contact [" + m_contact.fullName + "]...");
-                    // The result is shown only if the partner has not changed during the lookup.
+                ADialer.Contact contact = m_appl.FindContact(partnerName, partnerNumber);
+                if (contact != null) {
+                    log.Entry(CLog.TraceLevel.diagnostics, "=== SearchThread: found outlook contact [" + contact.fullName + "]...");
+                    // The result is kept and shown only if the partner has not changed during the lookup.
                     if (m_partnerNumber == partnerNumber && m_partnerName == partnerName) {
+                        m_contact = contact;
                         // The window is updated through BeginInvoke so that it runs on the UI
                         // thread, not on this worker thread.
                         BeginInvoke(new UpdateContentTextDelegate(UpdateContactText));
@@ -387,7 +388,8 @@ namespace Welralin.ADialer {
                 log.Exception(e);
             }
             log.Entry(CLog.TraceLevel.diagnostics, "=== SearchThread: stopping [" + partnerNumber + "]...");
-            m_searchThread = null;
+            // a newer search may have replaced this thread already
+            Interlocked.CompareExchange(ref m_searchThread, null, Thread.CurrentThread);
         }
 
         public delegate void UpdateContentTextDelegate();
