@@ -119,7 +119,7 @@ namespace Welralin.ADialer
                 m_folders = (string[])(key.GetValue(VAL_OUTL_FOLDERS, new string[0]));
                 m_lineNumber = (string)key.GetValue(VAL_LINE_NUMBER, "");
                 m_lineProviderInfo = (string)key.GetValue(VAL_LINE_PROVIDER_INFO, "");
-                m_tcpPort = (int)key.GetValue(VAL_TCP_PORT, 19444);
+                m_tcpPort = System.Convert.ToInt32(key.GetValue(VAL_TCP_PORT, 19444));
                 m_removeAccessCode = (RemoveAccessCode)key.GetValue(VAL_REMOVE_ACCESS_CODE, (int)RemoveAccessCode.auto);
 				
 				key.Close();

@@ -112,9 +112,8 @@ namespace Welralin.ADialer.OfficeSmartTag
 			RegistryKey edialMainKey = Registry.CurrentUser.OpenSubKey(APPL_MAIN_KEY);
 			if (edialMainKey != null)
 			{
-				// The cast throws if TcpPort is stored as a string rather than a DWORD, and then
-				// Init is never reached.
-				tcpPort = (int) edialMainKey.GetValue(VAL_TCP_PORT, 19444);
+				// TcpPort may be stored as a DWORD or as a string of digits.
+				tcpPort = Convert.ToInt32(edialMainKey.GetValue(VAL_TCP_PORT, 19444));
 				edialMainKey.Close();
 			}
 			// Runs even when the key is absent, using the default port.
