@@ -486,7 +486,8 @@ namespace Welralin.ATapiLib
 
 			// Keys must stay UInt32. Hashtable compares boxed keys with Equals, so a boxed int of
 			// the same value would not match. A request stored earlier by OnLineReplyEvent is
-			// returned as it is. The lock keeps OnLineReplyEvent from adding the same ID in between.
+			// returned as it is. The lock keeps the event thread's reply, which comes through here
+			// too, from adding the same ID in between.
 			lock (this.m_requests)
 			if (!this.m_requests.Contains(reqID))
 			{
@@ -1077,20 +1078,10 @@ namespace Welralin.ATapiLib
 		/// <param name="e"></param>
 		public virtual void OnLineReplyEvent(LineReplyEventArgs e)
 		{
-			CTapiRequest request;
-
 			// A reply can arrive on the event thread before the caller of the asynchronous
-			// function has called AddRequest. Creating the request here keeps the result, and
-			// AddRequest later finds it already completed.
-			lock (this.m_requests)
-			{
-				request = this.GetRequest(e.m_requestID);
-				if (request == null)
-				{
-					request = new CTapiRequest(this, e.m_requestID);
-					this.m_requests.Add(e.m_requestID, request);
-				}
-			}
+			// function has called AddRequest. Creating the request here through AddRequest keeps
+			// the result, and the caller's AddRequest later finds it already completed.
+			CTapiRequest request = this.AddRequest(e.m_requestID);
 
 			// The request is completed before listeners run, so they see its final status.
 			request.CompleteRequest(e.m_status);
