@@ -10,29 +10,13 @@ namespace Welralin.AUtils
 	/// </summary>
 	public class CLog
 	{
-		/// <summary>
-		/// Off, Error, Warning, Info and Verbose are the levels; the other names are the ones the
-		/// callers use for them.
-		/// </summary>
 		public enum TraceLevel
 		{
 			Off = 0,
 			Error = 1,
 			Warning = 2,
 			Info = 3,
-			Verbose = 4,
-
-			TL_ERROR = Error,
-			TRACELEVEL_ERROR = Error,
-			eClLevelError = Error,
-			TRACELEVEL_INFO = Info,
-			TRACE_NORMAL = Info,
-			TL_DEBUG = Verbose,
-			TRACELEVEL_DEBUG = Verbose,
-			Trace = Verbose,
-			diagnostics = Verbose,
-			eClLevelTrace = Verbose,
-			eClLevelDebug = Verbose
+			Verbose = 4
 		}
 
 		private readonly object m_lock = new object();

@@ -30,7 +30,7 @@ namespace Welralin.ATapiLib
 		public CTapiAddress(CTapiLine line, uint addressID)
 		{
 			log = line.log;
-			log.Entry(CLog.TraceLevel.TL_DEBUG, "Creating CTapiAddress object ID [" + addressID + "] on line [" + line.DeviceID + "]...");
+			log.Entry(CLog.TraceLevel.Verbose, "Creating CTapiAddress object ID [" + addressID + "] on line [" + line.DeviceID + "]...");
 			m_line = line;
 			m_addressID = addressID;
 			UpdateAddressCaps();
@@ -38,7 +38,7 @@ namespace Welralin.ATapiLib
 
 		public LineErr UpdateAddressCaps()
 		{
-			log.Entry(CLog.TraceLevel.TL_DEBUG, "Updating address caps for address [" + m_addressID + "] on line [" + m_line.DeviceID + "]...");
+			log.Entry(CLog.TraceLevel.Verbose, "Updating address caps for address [" + m_addressID + "] on line [" + m_line.DeviceID + "]...");
 			LineErr err = LineErr.SUCCESS;
 			try
 			{
@@ -62,7 +62,7 @@ namespace Welralin.ATapiLib
 							if (m_addrCaps.dwAddressSize > 0)
 								m_strAddress = Tapi32.GetString(new IntPtr(pBuffer.ToInt64() + m_addrCaps.dwAddressOffset),
 									(int)m_addrCaps.dwAddressSize, StringFormat.STRINGFORMAT_UNICODE);
-							log.Entry(CLog.TraceLevel.TL_DEBUG, "...dialable address [" + m_strAddress + "]");
+							log.Entry(CLog.TraceLevel.Verbose, "...dialable address [" + m_strAddress + "]");
 							bQuit = true;
 						}
 						else
@@ -70,7 +70,7 @@ namespace Welralin.ATapiLib
 					}
 					else
 					{
-						log.Entry(CLog.TraceLevel.TL_ERROR, "...failed to get address caps. Error code: [" + err + "]");
+						log.Entry(CLog.TraceLevel.Error, "...failed to get address caps. Error code: [" + err + "]");
 						bQuit = true;
 					}
 					Marshal.FreeHGlobal(pBuffer);
@@ -86,7 +86,7 @@ namespace Welralin.ATapiLib
 
 		public LineErr UpdateAddressStatus()
 		{
-			log.Entry(CLog.TraceLevel.TL_DEBUG, "Updating address status for address [" + m_addressID + "] on line [" + m_line.DeviceID + "]...");
+			log.Entry(CLog.TraceLevel.Verbose, "Updating address status for address [" + m_addressID + "] on line [" + m_line.DeviceID + "]...");
 			LineErr err = LineErr.SUCCESS;
 			try
 			{
@@ -107,7 +107,7 @@ namespace Welralin.ATapiLib
 					else
 					{
 						if (err != LineErr.SUCCESS)
-							log.Entry(CLog.TraceLevel.TL_ERROR, "...failed to get address status. Error code: [" + err + "]");
+							log.Entry(CLog.TraceLevel.Error, "...failed to get address status. Error code: [" + err + "]");
 						bQuit = true;
 					}
 					Marshal.FreeHGlobal(pBuffer);

@@ -127,7 +127,7 @@ namespace Welralin.ATapiLib
 		/// </summary>
 		private void LineEventProc()
 		{
-			log.Entry( Welralin.AUtils.CLog.TraceLevel.TRACELEVEL_INFO, "Starting event thread...");
+			log.Entry( Welralin.AUtils.CLog.TraceLevel.Info, "Starting event thread...");
 			linemessage withEvents;
 			LineErr tapiErr = LineErr.SUCCESS;
 			// The loop ends only when lineGetMessage reports LINEERR_INVALAPPHANDLE. That happens
@@ -151,7 +151,7 @@ namespace Welralin.ATapiLib
 			}
 			while(tapiErr != LineErr.LINEERR_INVALAPPHANDLE);
 
-			log.Entry( Welralin.AUtils.CLog.TraceLevel.TRACELEVEL_INFO, "Stopping event thread...");		
+			log.Entry( Welralin.AUtils.CLog.TraceLevel.Info, "Stopping event thread...");		
 			// Cleared so ShutDown does not try to abort a thread that has already left the loop.
 			m_eventThread = null;
 		}
@@ -171,7 +171,7 @@ namespace Welralin.ATapiLib
 									UInt32 dwInstance, UInt32 dwParam1,
 									UInt32 dwParam2, UInt32 dwParam3)
 		{
-			log.Entry( Welralin.AUtils.CLog.TraceLevel.TRACELEVEL_DEBUG, "TAPI Message received: [" + (TapiEvent)dwMessage + "] device [" + dwDevice.ToString("x") + "] param1 [" + dwParam1.ToString("x") + "] param2 [" + dwParam2.ToString("x") + "] param3 [" + dwParam3.ToString("x") + "] callBackInst [" + dwInstance + "]");
+			log.Entry( Welralin.AUtils.CLog.TraceLevel.Verbose, "TAPI Message received: [" + (TapiEvent)dwMessage + "] device [" + dwDevice.ToString("x") + "] param1 [" + dwParam1.ToString("x") + "] param2 [" + dwParam2.ToString("x") + "] param3 [" + dwParam3.ToString("x") + "] callBackInst [" + dwInstance + "]");
 
 			// In event mode every handler below runs on the ATapiLibEventThread worker, so
 			// listeners that touch Windows Forms controls must marshal to the UI thread
@@ -262,7 +262,7 @@ namespace Welralin.ATapiLib
 		public LineErr Init(string applName, IntPtr applHandle, uint apiVersion, 
 						LineInitializeExOptions initOption)
 		{
-			this.log.Entry( Welralin.AUtils.CLog.TraceLevel.TRACELEVEL_INFO, "Initialising TAPI application...");		
+			this.log.Entry( Welralin.AUtils.CLog.TraceLevel.Info, "Initialising TAPI application...");		
 
 			LineErr tapiErr = LineErr.SUCCESS;
 
@@ -315,7 +315,7 @@ namespace Welralin.ATapiLib
 					// lineGetMessage needs a valid application handle.
 					if (tapiErr == LineErr.SUCCESS)
 					{
-						this.log.Entry( Welralin.AUtils.CLog.TraceLevel.TRACELEVEL_INFO, "...TAPI initialised successfully. Lines [" + m_numDevices + "], API version [" + m_apiVersion.ToString("x8") + "]");		
+						this.log.Entry( Welralin.AUtils.CLog.TraceLevel.Info, "...TAPI initialised successfully. Lines [" + m_numDevices + "], API version [" + m_apiVersion.ToString("x8") + "]");		
 
 						// Start thread proc for TAPI service
 						if (initOption == LineInitializeExOptions.LINEINITIALIZEEXOPTION_USEEVENT)
@@ -330,7 +330,7 @@ namespace Welralin.ATapiLib
 					}
 					else
 					{
-						log.Entry(Welralin.AUtils.CLog.TraceLevel.TRACELEVEL_ERROR, "...error when initialising TAPI application: " + tapiErr);	
+						log.Entry(Welralin.AUtils.CLog.TraceLevel.Error, "...error when initialising TAPI application: " + tapiErr);	
 					}	
 				}
 				catch(Exception eX)
@@ -357,7 +357,7 @@ namespace Welralin.ATapiLib
 			// The array is rebuilt from scratch, so the index of each line equals its device ID;
 			// OnLineEvent, OnLineRemoveEvent and OnLineCreateEvent all rely on that. With zero
 			// devices the array is empty and every lookup returns null.
-			this.log.Entry( Welralin.AUtils.CLog.TraceLevel.TRACELEVEL_INFO, "Initialising available lines...");		
+			this.log.Entry( Welralin.AUtils.CLog.TraceLevel.Info, "Initialising available lines...");		
 
 			// Initialize lines...
 			m_arrLines = new CTapiLine[m_numDevices];
@@ -378,7 +378,7 @@ namespace Welralin.ATapiLib
 		/// <returns>the result of lineShutdown, SUCCESS if there was nothing to shut down</returns>
 		public LineErr ShutDown()
 		{
-			this.log.Entry( Welralin.AUtils.CLog.TraceLevel.TRACELEVEL_INFO, "Shutting down TAPI application...");		
+			this.log.Entry( Welralin.AUtils.CLog.TraceLevel.Info, "Shutting down TAPI application...");		
 
 			LineErr result = LineErr.SUCCESS;
 			// Order matters here. Outstanding requests are failed first, so none stays pending
@@ -404,7 +404,7 @@ namespace Welralin.ATapiLib
 				if (m_hLineApp != IntPtr.Zero)
 				{
 					result = (LineErr)Tapi32.lineShutdown(m_hLineApp);
-					this.log.Entry( Welralin.AUtils.CLog.TraceLevel.TRACELEVEL_INFO, "lineShutdown called with result: " + result);		
+					this.log.Entry( Welralin.AUtils.CLog.TraceLevel.Info, "lineShutdown called with result: " + result);		
 					m_hLineApp = IntPtr.Zero;
 				}
 
@@ -480,7 +480,7 @@ namespace Welralin.ATapiLib
 
 		public CTapiRequest AddRequest(UInt32 reqID)
 		{
-			this.log.Entry( Welralin.AUtils.CLog.TraceLevel.TRACELEVEL_INFO, "Creating request with ID [" + reqID + "]...");		
+			this.log.Entry( Welralin.AUtils.CLog.TraceLevel.Info, "Creating request with ID [" + reqID + "]...");		
 
 			CTapiRequest request;
 
@@ -512,7 +512,7 @@ namespace Welralin.ATapiLib
 		/// </summary>
 		public CTapiLine[] GetVoiceLines()
 		{
-			this.log.Entry( Welralin.AUtils.CLog.TraceLevel.TRACELEVEL_INFO, "Getting list of voice lines...");
+			this.log.Entry( Welralin.AUtils.CLog.TraceLevel.Info, "Getting list of voice lines...");
 
 			ArrayList list = new ArrayList();
 			foreach(CTapiLine line in m_arrLines)
@@ -525,7 +525,7 @@ namespace Welralin.ATapiLib
 					list.Add(line);
 			}
 
-			this.log.Entry( Welralin.AUtils.CLog.TraceLevel.TRACELEVEL_INFO, "...returning list of voice lines. Count: " + list.Count);
+			this.log.Entry( Welralin.AUtils.CLog.TraceLevel.Info, "...returning list of voice lines. Count: " + list.Count);
 			return ((CTapiLine[])list.ToArray(typeof(CTapiLine)));
 		}
 
@@ -571,7 +571,7 @@ namespace Welralin.ATapiLib
 
 		public LineErr GetTranslateCaps(UInt32 apiVersion, out LineTranslateCaps caps)
 		{
-			this.log.Entry( Welralin.AUtils.CLog.TraceLevel.TRACELEVEL_INFO, "Getting translate caps...");		
+			this.log.Entry( Welralin.AUtils.CLog.TraceLevel.Info, "Getting translate caps...");		
 
 			LineErr result = LineErr.SUCCESS;
 			// On failure caps comes back with null location and card lists, so callers must check
@@ -715,7 +715,7 @@ namespace Welralin.ATapiLib
 					}
 					else
 					{
-						log.Entry( Welralin.AUtils.CLog.TraceLevel.TRACELEVEL_ERROR, "...failed to get translate caps. Error: [" + result + "]");	
+						log.Entry( Welralin.AUtils.CLog.TraceLevel.Error, "...failed to get translate caps. Error: [" + result + "]");	
 						exit = true;
 					}
 					// The buffer is freed on every pass, including a pass that only learns the
@@ -734,7 +734,7 @@ namespace Welralin.ATapiLib
 		public LineErr GetCountry(UInt32 countryID, UInt32 apiVersion, out LineCountryEntry[] countries)
 		{
 			// A countryID of zero asks TAPI for every country; a specific ID gives a single entry.
-			this.log.Entry( Welralin.AUtils.CLog.TraceLevel.TRACELEVEL_INFO, "Getting country entry for countryID [" + countryID + "]...");		
+			this.log.Entry( Welralin.AUtils.CLog.TraceLevel.Info, "Getting country entry for countryID [" + countryID + "]...");		
 
 			LineErr result = LineErr.SUCCESS;
 			// On failure an empty array is returned, never null.
@@ -807,7 +807,7 @@ namespace Welralin.ATapiLib
 					}
 					else
 					{
-						log.Entry( Welralin.AUtils.CLog.TraceLevel.TRACELEVEL_ERROR, "...failed to get country. Error: [" + result + "]");		
+						log.Entry( Welralin.AUtils.CLog.TraceLevel.Error, "...failed to get country. Error: [" + result + "]");		
 						exit = true;
 					}
 					Marshal.FreeHGlobal(linetranslatecaps_ptr);	
@@ -857,7 +857,7 @@ namespace Welralin.ATapiLib
 				// returned.
 				if (m_currLocation == null || update)
 				{
-					this.log.Entry( Welralin.AUtils.CLog.TraceLevel.TRACELEVEL_INFO, "Updating current location settings...");		
+					this.log.Entry( Welralin.AUtils.CLog.TraceLevel.Info, "Updating current location settings...");		
 
 					//get the translate caps
 					LineTranslateCaps caps = null;
@@ -916,7 +916,7 @@ namespace Welralin.ATapiLib
 		/// <returns></returns>
 		public LineErr SetCurrentLocation(uint location)
 		{
-			this.log.Entry( Welralin.AUtils.CLog.TraceLevel.TRACELEVEL_INFO, "Setting current location to ID [" + location + "]...");		
+			this.log.Entry( Welralin.AUtils.CLog.TraceLevel.Info, "Setting current location to ID [" + location + "]...");		
 
 			try
 			{

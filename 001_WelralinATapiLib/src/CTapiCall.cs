@@ -89,7 +89,7 @@ namespace Welralin.ATapiLib
             // logs through it from then on.
             log = parentAddress.log;
 			// The handle is logged in hex.
-			log.Entry(CLog.TraceLevel.Trace, "Creating CTapiCall instance on line [" + parentLine.DeviceID + "], handle [" + ((uint)handle).ToString("x") + "]");
+			log.Entry(CLog.TraceLevel.Verbose, "Creating CTapiCall instance on line [" + parentLine.DeviceID + "], handle [" + ((uint)handle).ToString("x") + "]");
 
 			// Store the parent line.
 			m_line = parentLine;
@@ -138,7 +138,7 @@ namespace Welralin.ATapiLib
 		public LineErr UpdateCallInfo()
 		{
             // The info is re-queried from scratch.
-            log.Entry(CLog.TraceLevel.Trace, "Updating CallInfo for call [" + ((uint)m_hCall).ToString("x") + "]...");
+            log.Entry(CLog.TraceLevel.Verbose, "Updating CallInfo for call [" + ((uint)m_hCall).ToString("x") + "]...");
 			// Default result.
 			LineErr result = LineErr.SUCCESS;
             try
@@ -257,12 +257,12 @@ namespace Welralin.ATapiLib
                             }
 
                             // Each party is logged as number/name.
-                            log.Entry(CLog.TraceLevel.Trace, "...callerID [" + m_callerID.number + "/" + m_callerID.name + "]");
-                            log.Entry(CLog.TraceLevel.Trace, "...calledID [" + m_calledID.number + "/" + m_calledID.name + "]");
-                            log.Entry(CLog.TraceLevel.Trace, "...connectedID [" + m_connectedID.number + "/" + m_connectedID.name + "]");
-                            log.Entry(CLog.TraceLevel.Trace, "...redirectingID [" + m_redirectingID.number + "/" + m_redirectingID.name + "]");
-                            log.Entry(CLog.TraceLevel.Trace, "...redirectionID [" + m_redirectionID.number + "/" + m_redirectionID.name + "]");
-                            log.Entry(CLog.TraceLevel.Trace, "...charging info [" + m_chargingInfo + "]");
+                            log.Entry(CLog.TraceLevel.Verbose, "...callerID [" + m_callerID.number + "/" + m_callerID.name + "]");
+                            log.Entry(CLog.TraceLevel.Verbose, "...calledID [" + m_calledID.number + "/" + m_calledID.name + "]");
+                            log.Entry(CLog.TraceLevel.Verbose, "...connectedID [" + m_connectedID.number + "/" + m_connectedID.name + "]");
+                            log.Entry(CLog.TraceLevel.Verbose, "...redirectingID [" + m_redirectingID.number + "/" + m_redirectingID.name + "]");
+                            log.Entry(CLog.TraceLevel.Verbose, "...redirectionID [" + m_redirectionID.number + "/" + m_redirectionID.name + "]");
+                            log.Entry(CLog.TraceLevel.Verbose, "...charging info [" + m_chargingInfo + "]");
 
                             // Done.
                             doQuery = false;
@@ -303,7 +303,7 @@ namespace Welralin.ATapiLib
 		public LineErr UpdateCallStatus()
 		{
             // The status is re-queried from scratch.
-            log.Entry(CLog.TraceLevel.Trace, "Updating CallStatus for call [" + ((uint)m_hCall).ToString("x") + "]...");
+            log.Entry(CLog.TraceLevel.Verbose, "Updating CallStatus for call [" + ((uint)m_hCall).ToString("x") + "]...");
 			// Default result.
 			LineErr result = LineErr.SUCCESS;
             try
@@ -340,7 +340,7 @@ namespace Welralin.ATapiLib
                         // is otherwise changed only through SetState.
                         if (m_callStatus.dwNeededSize <= neededSize)
                         {
-                            log.Entry(CLog.TraceLevel.Trace, "...new call state [" + m_callStatus.dwCallState + "]");
+                            log.Entry(CLog.TraceLevel.Verbose, "...new call state [" + m_callStatus.dwCallState + "]");
                             // Refreshing m_state here also changes what IsActive and ToString
                             // report.
                             m_state = m_callStatus.dwCallState;
@@ -378,7 +378,7 @@ namespace Welralin.ATapiLib
 		public LineErr Deallocate()
 		{
 			// The handle is logged before it is released.
-			log.Entry(CLog.TraceLevel.Trace, "Deallocating call on line [" + m_line.DeviceID + "], handle [" + ((uint)m_hCall).ToString("x") + "]");
+			log.Entry(CLog.TraceLevel.Verbose, "Deallocating call on line [" + m_line.DeviceID + "], handle [" + ((uint)m_hCall).ToString("x") + "]");
 			try
 			{
                 // The call is removed from the line's collection before its handle is released.
@@ -405,7 +405,7 @@ namespace Welralin.ATapiLib
 		public LineErr SetCallPrivilege(LineCallPrivilege priv)
 		{
 			// The privilege change takes effect synchronously.
-			log.Entry(CLog.TraceLevel.Trace, "Setting call privilege on line [" + m_line.DeviceID + "], handle [" + ((uint)m_hCall).ToString("x") + "], privilege [" + priv + "]");
+			log.Entry(CLog.TraceLevel.Verbose, "Setting call privilege on line [" + m_line.DeviceID + "], handle [" + ((uint)m_hCall).ToString("x") + "], privilege [" + priv + "]");
 			try
 			{
 				// This is a synchronous TAPI call, so no request is registered.
@@ -426,7 +426,7 @@ namespace Welralin.ATapiLib
 		public LineErr SetMediaMode(LineMediaMode mediaMode)
 		{
 			// The media mode is passed through unchanged.
-			log.Entry(CLog.TraceLevel.Trace, "Setting media mode for call on line [" + m_line.DeviceID + "], handle [" + ((uint)m_hCall).ToString("x") + "], media mode [" + mediaMode + "]");
+			log.Entry(CLog.TraceLevel.Verbose, "Setting media mode for call on line [" + m_line.DeviceID + "], handle [" + ((uint)m_hCall).ToString("x") + "], media mode [" + mediaMode + "]");
 			try
 			{
 				// This is synchronous as well; the result is returned unchanged.
@@ -446,7 +446,7 @@ namespace Welralin.ATapiLib
         /// <param name="data">The new contents for the application-specific 32-bit field</param>
 		public LineErr SetApplSpecific(uint data)
 		{
-			log.Entry(CLog.TraceLevel.Trace, "Setting appl specific for a call on line [" + m_line.DeviceID + "], handle [" + ((uint)m_hCall).ToString("x") + "], applSpecific [" + data.ToString("x8") + "]");
+			log.Entry(CLog.TraceLevel.Verbose, "Setting appl specific for a call on line [" + m_line.DeviceID + "], handle [" + ((uint)m_hCall).ToString("x") + "], applSpecific [" + data.ToString("x8") + "]");
 			try
 			{
 				// The 32-bit value is passed as is; the log shows it as eight hex digits.
@@ -468,7 +468,7 @@ namespace Welralin.ATapiLib
 		public LineErr Drop(byte[] userInfo, uint size)
 		{
 			// Only the request ID is returned; the drop completes later.
-			log.Entry(CLog.TraceLevel.Trace, "lineDropCall request on line [" + m_line.DeviceID + "], handle [" + ((uint)m_hCall).ToString("x") + "]");
+			log.Entry(CLog.TraceLevel.Verbose, "lineDropCall request on line [" + m_line.DeviceID + "], handle [" + ((uint)m_hCall).ToString("x") + "]");
 			try
 			{
 				// userInfo and size go straight to TAPI, so size must not exceed the length of
@@ -503,7 +503,7 @@ namespace Welralin.ATapiLib
 		public LineErr Answer(byte[] userInfo, uint size)
 		{
 			// Only the request ID is returned; the answer completes later.
-			log.Entry(CLog.TraceLevel.Trace, "lineAnswer request on line [" + m_line.DeviceID + "], handle [" + ((uint)m_hCall).ToString("x") + "]");
+			log.Entry(CLog.TraceLevel.Verbose, "lineAnswer request on line [" + m_line.DeviceID + "], handle [" + ((uint)m_hCall).ToString("x") + "]");
 			try
 			{
 				// The same size rule as Drop applies to userInfo here.
@@ -533,7 +533,7 @@ namespace Welralin.ATapiLib
 		public LineErr BlindTransfer(string destAddress, uint countryCode)
 		{
 			// The transfer completes asynchronously.
-			log.Entry(CLog.TraceLevel.Trace, "lineBlindTransfer request on line [" + m_line.DeviceID + "], handle [" + ((uint)m_hCall).ToString("x") + "], dest address [" + destAddress + "]");
+			log.Entry(CLog.TraceLevel.Verbose, "lineBlindTransfer request on line [" + m_line.DeviceID + "], handle [" + ((uint)m_hCall).ToString("x") + "], dest address [" + destAddress + "]");
 			try
 			{
 				// countryCode selects the dialing plan. The destination string is passed through
@@ -564,7 +564,7 @@ namespace Welralin.ATapiLib
         /// <param name="duration">The duration, in milliseconds, for which each DTMF is to be played if digitMode is LINEDIGITMODE_DTMF or LINEDIGITMODE_DTMFEND</param>
 		public LineErr GenerateDigits(LineDigitMode digitMode, string digits, uint duration)
 		{
-			log.Entry(CLog.TraceLevel.Trace, "lineGenerateDigits request on line [" + m_line.DeviceID + "], handle [" + ((uint)m_hCall).ToString("x") + "], digits [" + digits + "], mode [" + digitMode + "]");
+			log.Entry(CLog.TraceLevel.Verbose, "lineGenerateDigits request on line [" + m_line.DeviceID + "], handle [" + ((uint)m_hCall).ToString("x") + "], digits [" + digits + "], mode [" + digitMode + "]");
 			try
 			{
 				// The digit mode is passed as its raw unsigned value. duration applies per tone
@@ -595,7 +595,7 @@ namespace Welralin.ATapiLib
 		public LineErr Redirect(string destAddress, uint countryCode)
 		{
 			// The redirect completes asynchronously.
-			log.Entry(CLog.TraceLevel.Trace, "lineRedirect request on line [" + m_line.DeviceID + "], handle [" + ((uint)m_hCall).ToString("x") + "], dest address [" + destAddress + "]");
+			log.Entry(CLog.TraceLevel.Verbose, "lineRedirect request on line [" + m_line.DeviceID + "], handle [" + ((uint)m_hCall).ToString("x") + "], dest address [" + destAddress + "]");
 			try
 			{
 				// This is meant for a call that is still ringing. The request is registered like
@@ -629,7 +629,7 @@ namespace Welralin.ATapiLib
 			IntPtr hConsCall = IntPtr.Zero;
             consCall = null;
 			// This blocks until the request completes.
-			log.Entry(CLog.TraceLevel.Trace, "lineSetupTransfer request on line [" + m_line.DeviceID + "], handle [" + ((uint)m_hCall).ToString("x") + "]");
+			log.Entry(CLog.TraceLevel.Verbose, "lineSetupTransfer request on line [" + m_line.DeviceID + "], handle [" + ((uint)m_hCall).ToString("x") + "]");
 			try
 			{
 				// The consultation call handle written by lineSetupTransfer is valid only once the
@@ -675,7 +675,7 @@ namespace Welralin.ATapiLib
             confCall = null;			
 			// consCall must not be null: its handle is read here for logging, outside the try
 			// block.
-			log.Entry(CLog.TraceLevel.Trace, "lineCompleteTransfer request on line [" + m_line.DeviceID + "], handle [" + ((uint)m_hCall).ToString("x") + "], cons call handle [" + ((uint)consCall.Handle).ToString("x") + "], transfer mode [" + transferMode + "]");
+			log.Entry(CLog.TraceLevel.Verbose, "lineCompleteTransfer request on line [" + m_line.DeviceID + "], handle [" + ((uint)m_hCall).ToString("x") + "], cons call handle [" + ((uint)consCall.Handle).ToString("x") + "], transfer mode [" + transferMode + "]");
 			try
 			{
 				LineErr err = Tapi32.lineCompleteTransfer(m_hCall, consCall.Handle, out hConfCall, (uint)transferMode);
@@ -725,7 +725,7 @@ namespace Welralin.ATapiLib
             confCall = null;
             consCall = null;
 			// This blocks until the request completes.
-			log.Entry(CLog.TraceLevel.Trace, "lineSetupConference request on line [" + m_line.DeviceID + "], handle [" + ((uint)m_hCall).ToString("x") + "], num parties [" + numParties + "]");
+			log.Entry(CLog.TraceLevel.Verbose, "lineSetupConference request on line [" + m_line.DeviceID + "], handle [" + ((uint)m_hCall).ToString("x") + "], num parties [" + numParties + "]");
 			try
 			{
 				// Both the conference and the consultation handle come from a single asynchronous
@@ -766,7 +766,7 @@ namespace Welralin.ATapiLib
 		public LineErr AddToConference(CTapiCall consCall)
 		{
 			// consCall must not be null; it is dereferenced here before the try block.
-			log.Entry(CLog.TraceLevel.Trace, "lineAddToConference request on line [" + m_line.DeviceID + "], handle [" + ((uint)m_hCall).ToString("x") + "], cons call handle [" + ((uint)consCall.Handle).ToString("x") + "]");
+			log.Entry(CLog.TraceLevel.Verbose, "lineAddToConference request on line [" + m_line.DeviceID + "], handle [" + ((uint)m_hCall).ToString("x") + "], cons call handle [" + ((uint)consCall.Handle).ToString("x") + "]");
 			try
 			{
 				// No new call object is created here. The consultation call keeps its own wrapper.
@@ -799,7 +799,7 @@ namespace Welralin.ATapiLib
 			IntPtr hConsCall = IntPtr.Zero;
             consCall = null;			
 			// This blocks until the request completes.
-			log.Entry(CLog.TraceLevel.Trace, "linePrepareAddToConference request on line [" + m_line.DeviceID + "], handle [" + ((uint)m_hCall).ToString("x") + "]");
+			log.Entry(CLog.TraceLevel.Verbose, "linePrepareAddToConference request on line [" + m_line.DeviceID + "], handle [" + ((uint)m_hCall).ToString("x") + "]");
 			try
 			{
 				// As with SetupTransfer, the consultation handle is used only after the request
@@ -837,7 +837,7 @@ namespace Welralin.ATapiLib
 		public LineErr SetCallData(byte[] callData, uint size)
 		{
 			// The data size is logged, but not the contents.
-			log.Entry(CLog.TraceLevel.Trace, "lineSetCallData request on line [" + m_line.DeviceID + "], handle [" + ((uint)m_hCall).ToString("x") + "], data size [" + size + "]");
+			log.Entry(CLog.TraceLevel.Verbose, "lineSetCallData request on line [" + m_line.DeviceID + "], handle [" + ((uint)m_hCall).ToString("x") + "], data size [" + size + "]");
 			try
 			{
 				// size must match the usable length of callData. The cached m_callData changes

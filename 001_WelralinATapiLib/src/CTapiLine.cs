@@ -166,7 +166,7 @@ namespace Welralin.ATapiLib
 		public CTapiLine(CTapiAppl tapiAppl, uint deviceID)
 		{
 			log = tapiAppl.log;
-			log.Entry(CLog.TraceLevel.TL_DEBUG, "Creating and initialising CTapiLine object ID [" + deviceID + "]...");
+			log.Entry(CLog.TraceLevel.Verbose, "Creating and initialising CTapiLine object ID [" + deviceID + "]...");
 
 			// assign tapiAppl and id
 			m_tapiAppl = tapiAppl;
@@ -211,7 +211,7 @@ namespace Welralin.ATapiLib
 
 		public LineErr Open(LineCallPrivilege privilege, LineMediaMode mediaMode, uint apiVersion, uint extVersion, linecallparams callParams)
 		{
-			log.Entry(CLog.TraceLevel.TL_DEBUG, "Opening line with ID [" + m_deviceID + "]...");
+			log.Entry(CLog.TraceLevel.Verbose, "Opening line with ID [" + m_deviceID + "]...");
 			LineErr err;
 
 			err = LineErr.SUCCESS;
@@ -248,18 +248,18 @@ namespace Welralin.ATapiLib
 						// mark as open  
 						m_bIsOpen = true;
 
-						log.Entry(CLog.TraceLevel.TL_DEBUG, "...line opened successfully");
+						log.Entry(CLog.TraceLevel.Verbose, "...line opened successfully");
 					}
 					else
 					{
-						log.Entry(CLog.TraceLevel.TL_ERROR, "...failed to open the line with ID [" + m_deviceID + "]. Error code: " + err);
+						log.Entry(CLog.TraceLevel.Error, "...failed to open the line with ID [" + m_deviceID + "]. Error code: " + err);
 						// The handle is cleared on failure so IsOpen, which also checks the
 						// handle, cannot report a half-opened line.
 						m_hLine = IntPtr.Zero;
 					}
 				}
 				else
-					log.Entry(CLog.TraceLevel.TL_DEBUG, "...the line is already open");
+					log.Entry(CLog.TraceLevel.Verbose, "...the line is already open");
 			}
 			catch(Exception e)
 			{
@@ -272,7 +272,7 @@ namespace Welralin.ATapiLib
 		
 		public LineErr Close()
 		{
-			log.Entry(CLog.TraceLevel.TL_DEBUG, "Closing line with ID [" + m_deviceID + "]...");
+			log.Entry(CLog.TraceLevel.Verbose, "Closing line with ID [" + m_deviceID + "]...");
 			LineErr err;
 
 			err = LineErr.SUCCESS;
@@ -289,7 +289,7 @@ namespace Welralin.ATapiLib
 					err = Tapi32.lineClose(m_hLine);
 
 					if(err != LineErr.SUCCESS)
-						log.Entry(CLog.TraceLevel.TL_ERROR, "...failed to close line with ID [" + m_deviceID + "]. Error code: " + err);
+						log.Entry(CLog.TraceLevel.Error, "...failed to close line with ID [" + m_deviceID + "]. Error code: " + err);
 				}
 			}
 			catch(Exception e)
@@ -315,7 +315,7 @@ namespace Welralin.ATapiLib
 
 		public LineErr UpdateDeviceCaps( )
 		{
-			log.Entry(CLog.TraceLevel.TL_DEBUG, "Updating device caps for line ID [" + m_deviceID + "]");
+			log.Entry(CLog.TraceLevel.Verbose, "Updating device caps for line ID [" + m_deviceID + "]");
 			LineErr err;
 
 			err = LineErr.SUCCESS;
@@ -362,21 +362,21 @@ namespace Welralin.ATapiLib
 								m_strProviderInfo = Tapi32.GetString(new IntPtr(pBuffer.ToInt64() + m_devCaps.dwProviderInfoOffset)
 									, (int)m_devCaps.dwProviderInfoSize, (StringFormat)m_devCaps.dwStringFormat);
 							}
-							log.Entry(CLog.TraceLevel.TL_DEBUG, "...provider info [" + m_strProviderInfo + "]");
+							log.Entry(CLog.TraceLevel.Verbose, "...provider info [" + m_strProviderInfo + "]");
 
 							if(m_devCaps.dwSwitchInfoSize > 0)
 							{
 								m_strSwitchInfo = Tapi32.GetString(new IntPtr(pBuffer.ToInt64() + m_devCaps.dwSwitchInfoOffset)
 									, (int)m_devCaps.dwSwitchInfoSize, (StringFormat)m_devCaps.dwStringFormat);
 							}
-							log.Entry(CLog.TraceLevel.TL_DEBUG, "...switch info [" + m_strSwitchInfo  + "]");
+							log.Entry(CLog.TraceLevel.Verbose, "...switch info [" + m_strSwitchInfo  + "]");
 
 							if(m_devCaps.dwLineNameSize > 0)
 							{
 								m_strName = Tapi32.GetString(new IntPtr(pBuffer.ToInt64() + m_devCaps.dwLineNameOffset)
 									, (int)m_devCaps.dwLineNameSize, (StringFormat)m_devCaps.dwStringFormat);
 							}
-							log.Entry(CLog.TraceLevel.TL_DEBUG, "...line name [" + m_strName  + "]");
+							log.Entry(CLog.TraceLevel.Verbose, "...line name [" + m_strName  + "]");
 
 							bQuit = true;
 						}
@@ -386,7 +386,7 @@ namespace Welralin.ATapiLib
 					}
 					else
 					{
-						log.Entry(CLog.TraceLevel.TL_ERROR, "...failed to get device caps for line [" + m_deviceID
+						log.Entry(CLog.TraceLevel.Error, "...failed to get device caps for line [" + m_deviceID
 							+ "]. Error code: [" + err + "]");
 						
 						bQuit = true;
@@ -410,7 +410,7 @@ namespace Welralin.ATapiLib
 		
 		private LineErr InitAddresses()
 		{
-			log.Entry(CLog.TraceLevel.TL_DEBUG, "Initialising available addresses for line [" 
+			log.Entry(CLog.TraceLevel.Verbose, "Initialising available addresses for line [" 
 				+ m_deviceID + "]...");
 
 			// initialise the addresses we have available
@@ -428,7 +428,7 @@ namespace Welralin.ATapiLib
 
 		public LineErr UpdateDeviceStatus()
 		{
-			log.Entry(CLog.TraceLevel.TL_DEBUG, "Updating device status for line [" + m_deviceID 
+			log.Entry(CLog.TraceLevel.Verbose, "Updating device status for line [" + m_deviceID 
 				+ "]...");
 			LineErr err;
 
@@ -468,7 +468,7 @@ namespace Welralin.ATapiLib
 					}
 					else
 					{
-						log.Entry(CLog.TraceLevel.TL_ERROR, "...failed to get device status for line [" + m_deviceID 
+						log.Entry(CLog.TraceLevel.Error, "...failed to get device status for line [" + m_deviceID 
 							+ "]. Error: [" +  err + "]");
 						
 						bQuit = true;
@@ -500,7 +500,7 @@ namespace Welralin.ATapiLib
 			// check, if the call already exist
 			if(!m_calls.Contains(handle))
 			{
-				log.Entry(CLog.TraceLevel.TL_DEBUG, "Creating new call on line [" + m_deviceID.ToString("x")  
+				log.Entry(CLog.TraceLevel.Verbose, "Creating new call on line [" + m_deviceID.ToString("x")  
 					+ "], handle [" + handle + "], addressID [" + addrID + "]");
 
 				// create the call
@@ -526,7 +526,7 @@ namespace Welralin.ATapiLib
 		// remove call from the collection and reset it
 		protected internal void RemoveCall(CTapiCall call)
 		{
-			log.Entry(CLog.TraceLevel.TL_DEBUG, "Removing call on line [" + m_deviceID.ToString("x")  
+			log.Entry(CLog.TraceLevel.Verbose, "Removing call on line [" + m_deviceID.ToString("x")  
 				+ "], handle [" + call.Handle + "]");
 			// remove it from the collection, only if it's in the IDLE state
 			if(call.State == LineCallState.LINECALLSTATE_IDLE || call.State == LineCallState.LINECALLSTATE_UNKNOWN)
@@ -566,7 +566,7 @@ namespace Welralin.ATapiLib
 			if(!m_bIsOpen)
 				return LineErr.LINEERR_INVALLINEHANDLE;
 
-			log.Entry(CLog.TraceLevel.TL_DEBUG, "Setting status messages for line [" + m_deviceID.ToString("x")  
+			log.Entry(CLog.TraceLevel.Verbose, "Setting status messages for line [" + m_deviceID.ToString("x")  
 				+ "], line states [" + lineStates + "], address states [" + addressStates + "]");
 			
 			try
@@ -607,7 +607,7 @@ namespace Welralin.ATapiLib
 
 		public LineErr GetNewCalls(int addressID)
 		{
-			log.Entry(CLog.TraceLevel.TL_DEBUG, "Getting new calls...");
+			log.Entry(CLog.TraceLevel.Verbose, "Getting new calls...");
 			LineErr err;
 
 			err = LineErr.SUCCESS;
@@ -689,7 +689,7 @@ namespace Welralin.ATapiLib
 					}
 					else
 					{
-						log.Entry(CLog.TraceLevel.TL_ERROR, "...failed to get new calls. Error: [" + err + "]");
+						log.Entry(CLog.TraceLevel.Error, "...failed to get new calls. Error: [" + err + "]");
 						
 						bQuit = true;
 					}
@@ -709,7 +709,7 @@ namespace Welralin.ATapiLib
 
 		public LineErr TranslateAddress(string addressIn, uint card, uint translOptions, IntPtr output)
 		{
-			log.Entry(CLog.TraceLevel.TL_DEBUG, "Translating address [" + addressIn + "] with translate options [" + translOptions.ToString("x8") + "]");
+			log.Entry(CLog.TraceLevel.Verbose, "Translating address [" + addressIn + "] with translate options [" + translOptions.ToString("x8") + "]");
 
 			try
 			{
@@ -752,7 +752,7 @@ namespace Welralin.ATapiLib
 			IntPtr callHandle = IntPtr.Zero;
 			call = null;
 			
-			log.Entry(CLog.TraceLevel.TL_DEBUG, "lineMakeCall request on line [" + m_deviceID 
+			log.Entry(CLog.TraceLevel.Verbose, "lineMakeCall request on line [" + m_deviceID 
 				+ "], dest address [" + destAddress + "]");
 			try
 			{
@@ -769,7 +769,7 @@ namespace Welralin.ATapiLib
 					resultCode = request.WaitToComplete();
 
 					// request complete
-					log.Entry(CLog.TraceLevel.TL_DEBUG, "lineMakeCall request on line [" + m_deviceID 
+					log.Entry(CLog.TraceLevel.Verbose, "lineMakeCall request on line [" + m_deviceID 
 						+ "], completed. Result [" + resultCode + "]");
 				}
 
@@ -788,7 +788,7 @@ namespace Welralin.ATapiLib
 		
 		public LineErr SwapHold(CTapiCall activeCall, CTapiCall heldCall)
 		{
-			log.Entry(CLog.TraceLevel.TL_DEBUG, "lineSwapHold request on line [" + m_deviceID 
+			log.Entry(CLog.TraceLevel.Verbose, "lineSwapHold request on line [" + m_deviceID 
 				+ "], handle active call [" + activeCall.Handle 
 				+ "], handle held call [" + heldCall.Handle + "]");
 			
@@ -851,7 +851,7 @@ namespace Welralin.ATapiLib
 						, (int)translOut.dwDisplayableStringSize, StringFormat.STRINGFORMAT_UNICODE);
 				}
 				else
-					log.Entry(CLog.TraceLevel.TL_ERROR, "ERROR: failed to translate address [" + addrIn + "]. Error: [" + err + "]");
+					log.Entry(CLog.TraceLevel.Error, "ERROR: failed to translate address [" + addrIn + "]. Error: [" + err + "]");
 
 				Marshal.FreeHGlobal(pBuffer);
 

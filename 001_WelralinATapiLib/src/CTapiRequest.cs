@@ -39,7 +39,7 @@ namespace Welralin.ATapiLib
         public CTapiRequest(CTapiAppl tapiAppl, uint reqID)
         {
             this.log = tapiAppl.log;
-            log.Entry(CLog.TraceLevel.TRACE_NORMAL, "Creating CTapiRequest instance for ID [" + reqID + "]");
+            log.Entry(CLog.TraceLevel.Info, "Creating CTapiRequest instance for ID [" + reqID + "]");
             
             m_requestID = reqID;
             m_startTime = DateTime.Now;
@@ -52,7 +52,7 @@ namespace Welralin.ATapiLib
         /// </summary>
         public void CompleteRequest(LineErr result)
         {
-            log.Entry(CLog.TraceLevel.TRACE_NORMAL, "Completing request with ID [" + m_requestID + "]");
+            log.Entry(CLog.TraceLevel.Info, "Completing request with ID [" + m_requestID + "]");
             
             m_result = result;
             m_complTime = DateTime.Now;
@@ -70,7 +70,7 @@ namespace Welralin.ATapiLib
         /// </summary>
         public LineErr WaitToComplete()
         {
-            log.Entry(CLog.TraceLevel.TRACE_NORMAL, "Waiting for completion of request ID [" + m_requestID + "]");
+            log.Entry(CLog.TraceLevel.Info, "Waiting for completion of request ID [" + m_requestID + "]");
 
             // Inside a message loop, DoEvents pumps window messages so a completion delivered on
             // the UI thread can arrive. Otherwise only a call from another thread ends the loop.
@@ -88,7 +88,7 @@ namespace Welralin.ATapiLib
                 }
             }
 
-            log.Entry(CLog.TraceLevel.TRACE_NORMAL, "Request ID [" + m_requestID + "] completed, returning from wait.");
+            log.Entry(CLog.TraceLevel.Info, "Request ID [" + m_requestID + "] completed, returning from wait.");
 
             return m_result;
         }

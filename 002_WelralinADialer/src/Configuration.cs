@@ -77,7 +77,7 @@ namespace Welralin.ADialer
             m_logging.strDialerLogFile = "\\edial.log";
             m_logging.strTapiLibLogFile = "\\atapilib.log";
             m_logging.bTapiLibDebug = true;
-            m_logging.traceLevel = CLog.TraceLevel.eClLevelDebug;
+            m_logging.traceLevel = CLog.TraceLevel.Verbose;
             m_tcpPort = 19444;
             m_removeAccessCode = RemoveAccessCode.auto;
 		}
@@ -104,7 +104,7 @@ namespace Welralin.ADialer
 				m_hotkeys.dropCall = (Keys)(int)key.GetValue(VAL_HOTKEY_DROP, 0);
 				m_logging.bActive = (int)key.GetValue(VAL_USE_LOGGING, 1) != 0;
 				m_logging.bTapiLibDebug = (int)key.GetValue(VAL_LOG_TAPI, 1) != 0;
-                m_logging.traceLevel = (CLog.TraceLevel)key.GetValue(VAL_LOG_LEVEL, (int)CLog.TraceLevel.eClLevelDebug);
+                m_logging.traceLevel = (CLog.TraceLevel)key.GetValue(VAL_LOG_LEVEL, (int)CLog.TraceLevel.Verbose);
                 m_outlookSearch = (EOutlookSearch)key.GetValue(VAL_OUTL_SEARCH, 0);
 				m_bUseAutoClose = (int)key.GetValue(VAL_USE_AUTO_CLOSE, 1) != 0;
 				m_autoCloseTime = (int)key.GetValue(VAL_AUTO_CLOSE_TIME, 20);

@@ -18,7 +18,7 @@ namespace Welralin.ADialer
 		{
 			try
 			{
-				ADialer.log.Entry(CLog.TraceLevel.eClLevelTrace, "> EdialCommServer.Init");
+				ADialer.log.Entry(CLog.TraceLevel.Verbose, "> EdialCommServer.Init");
 				IDictionary props = new Hashtable();
 				props["port"] = tcpPort;
 				props["rejectRemoteRequests"] = true;
@@ -26,18 +26,18 @@ namespace Welralin.ADialer
 				ChannelServices.RegisterChannel(_channel, false);
 
 				_commObjRef = RemotingServices.Marshal(commObj, "eDialComm");
-				ADialer.log.Entry(CLog.TraceLevel.eClLevelTrace, "< EdialCommServer.Init");
+				ADialer.log.Entry(CLog.TraceLevel.Verbose, "< EdialCommServer.Init");
 			}
 			catch( Exception _e )
 			{
-				ADialer.log.Entry(CLog.TraceLevel.eClLevelError, "Failed to initilize eDial communicaton server");
+				ADialer.log.Entry(CLog.TraceLevel.Error, "Failed to initilize eDial communicaton server");
 				ADialer.log.Exception(_e);
 			}
 		}
 
 		public void Shutdown()
 		{
-			ADialer.log.Entry(CLog.TraceLevel.eClLevelTrace, "> EdialCommServer.Shutdown");
+			ADialer.log.Entry(CLog.TraceLevel.Verbose, "> EdialCommServer.Shutdown");
 			if( null!=_commObjRef )
 			{
 				RemotingServices.Disconnect( (MarshalByRefObject)RemotingServices.Unmarshal( _commObjRef ) );

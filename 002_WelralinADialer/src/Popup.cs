@@ -48,7 +48,7 @@ namespace Welralin.ADialer {
         /// Only calls with ParentAddressID 0 are shown; others are ignored.
         /// </summary>
         internal void OnNewCall(CTapiCall call) {
-            log.Entry(CLog.TraceLevel.diagnostics, "### Popup: on new call...");
+            log.Entry(CLog.TraceLevel.Verbose, "### Popup: on new call...");
             if (call.ParentAddressID != 0) return;
             if (call != null) SetActiveCall(call);
             SetManualMode(false);
@@ -56,7 +56,7 @@ namespace Welralin.ADialer {
         }
 
         internal void OnCallStateChanged(CTapiCall call, LineCallState callState) {
-            log.Entry(CLog.TraceLevel.diagnostics, "Popup: on call state changed [" + call.ToString((int)ToStringType.TOSTRING_STATE) + "]...");
+            log.Entry(CLog.TraceLevel.Verbose, "Popup: on call state changed [" + call.ToString((int)ToStringType.TOSTRING_STATE) + "]...");
             SetManualMode(false);
             // An event for a call other than the shown one switches the window to that call if it
             // is active. Otherwise its state is shown only when it is the line's only call.
@@ -75,7 +75,7 @@ namespace Welralin.ADialer {
         }
 
         internal void OnCallInfoChanged(CTapiCall call, LineCallInfoState info) {
-            log.Entry(CLog.TraceLevel.diagnostics, "Popup: on call info changed [" + call.ToString((int)ToStringType.TOSTRING_HANDLE) + " / " + info + "]...");
+            log.Entry(CLog.TraceLevel.Verbose, "Popup: on call info changed [" + call.ToString((int)ToStringType.TOSTRING_HANDLE) + " / " + info + "]...");
             SetManualMode(false);
             if (m_call != call) {
                 if (call.IsActive) {
@@ -98,7 +98,7 @@ namespace Welralin.ADialer {
             m_call = call;
             m_appl.SetIcon(true);
             m_appl.UpdateMenuItems(false);
-            log.Entry(CLog.TraceLevel.diagnostics, "*** Popup: setting active call to [" + m_call.ToString((int)ToStringType.TOSTRING_HANDLE) + "]...");
+            log.Entry(CLog.TraceLevel.Verbose, "*** Popup: setting active call to [" + m_call.ToString((int)ToStringType.TOSTRING_HANDLE) + "]...");
         }
         #endregion
 
@@ -111,7 +111,7 @@ namespace Welralin.ADialer {
         public Popup(ADialer appl) {
             m_appl = appl;
             log = ADialer.log;
-            log.Entry(CLog.TraceLevel.diagnostics, "Popup: creating...");
+            log.Entry(CLog.TraceLevel.Verbose, "Popup: creating...");
             InitializeComponent();
             m_direction = Direction.unknown;
             m_bIsRinging = false;
@@ -123,7 +123,7 @@ namespace Welralin.ADialer {
         }
 
         public void ShowWindow(string title) {
-            log.Entry(CLog.TraceLevel.diagnostics, "Popup: showing...");
+            log.Entry(CLog.TraceLevel.Verbose, "Popup: showing...");
             // The configured seconds are turned into milliseconds, for example 10 becomes 10000.
             // int.MaxValue keeps the window open when auto close is off.
             int msAutoClose = m_appl.Config.m_bUseAutoClose ? m_appl.Config.m_autoCloseTime * 1000 : int.MaxValue;
@@ -132,7 +132,7 @@ namespace Welralin.ADialer {
         }
 
         public void HideWindow() {
-            log.Entry(CLog.TraceLevel.diagnostics, "Popup: hiding...");
+            log.Entry(CLog.TraceLevel.Verbose, "Popup: hiding...");
             if (timerIdle.Enabled) timerIdle.Stop();
             // The window hides through the base class timer handler, and only while it is fully
             // visible.
@@ -141,7 +141,7 @@ namespace Welralin.ADialer {
 
         protected override void Dispose(bool disposing) {
             if (disposing) {
-                log.Entry(CLog.TraceLevel.diagnostics, "Popup: disposing...");
+                log.Entry(CLog.TraceLevel.Verbose, "Popup: disposing...");
                 lblCallState.Dispose();
                 timerIdle.Dispose();
                 btn1.Dispose();
@@ -155,7 +155,7 @@ namespace Welralin.ADialer {
         /// Update all fields
         /// </summary>
         public void UpdateAll() {
-            log.Entry(CLog.TraceLevel.diagnostics, "Popup: updating all fields...");
+            log.Entry(CLog.TraceLevel.Verbose, "Popup: updating all fields...");
             if (m_call == null) return;
             // The call state goes first because it may set the direction. The Origin info that
             // follows can then override it before the partner fields are read, and those fields
@@ -176,7 +176,7 @@ namespace Welralin.ADialer {
         /// </summary>
         /// <param name="newState">new call state</param>
         private void UpdateCallState(LineCallState newState) {
-            log.Entry(CLog.TraceLevel.diagnostics, "Popup: updating call state [" + newState + "]...");
+            log.Entry(CLog.TraceLevel.Verbose, "Popup: updating call state [" + newState + "]...");
             // The switch below compares against the previous state, so a repeated state must
             // return here; otherwise call list entries would be added twice.
             if (m_callState == newState) return;									// no state change, don't do anything
@@ -269,17 +269,17 @@ namespace Welralin.ADialer {
         }
 
         private void UpdateCallInfo(LineCallInfoState callInfo) {
-            log.Entry(CLog.TraceLevel.diagnostics, "Popup: updating call info [" + callInfo + "]...");
+            log.Entry(CLog.TraceLevel.Verbose, "Popup: updating call info [" + callInfo + "]...");
             if (m_call == null) return;
 
             // update call direction
             if ((callInfo & LineCallInfoState.LINECALLINFOSTATE_ORIGIN) != 0 && m_call.CallInfo != null) {
                 // If both origin bits were set, inbound wins because it is tested first.
                 if ((m_call.CallInfo.dwOrigin & Win32.LINECALLORIGIN_INBOUND) != 0) {
-                    log.Entry(CLog.TraceLevel.diagnostics, "Popup: setting call direction to INCOMING...");
+                    log.Entry(CLog.TraceLevel.Verbose, "Popup: setting call direction to INCOMING...");
                     m_direction = Direction.incoming;
                 } else if ((m_call.CallInfo.dwOrigin & Win32.LINECALLORIGIN_OUTBOUND) != 0) {
-                    log.Entry(CLog.TraceLevel.diagnostics, "Popup: setting call direction to OUTGOING...");
+                    log.Entry(CLog.TraceLevel.Verbose, "Popup: setting call direction to OUTGOING...");
                     m_direction = Direction.outgoing;
                 }
                 UpdateTitle();		// title text depends on call state & direction
@@ -310,7 +310,7 @@ namespace Welralin.ADialer {
                     TitleText = "";
                     break;
             }
-            log.Entry(CLog.TraceLevel.diagnostics, "Popup: updating title [" + TitleText + "]...");
+            log.Entry(CLog.TraceLevel.Verbose, "Popup: updating title [" + TitleText + "]...");
             Refresh();
         }
 
@@ -328,12 +328,12 @@ namespace Welralin.ADialer {
 					btn1.Enabled = false;
 				}
             }
-            log.Entry(CLog.TraceLevel.diagnostics, "Popup: updating button [" + btn1.Caption + "/" + btn1.Enabled + "]...");
+            log.Entry(CLog.TraceLevel.Verbose, "Popup: updating button [" + btn1.Caption + "/" + btn1.Enabled + "]...");
             Refresh();
         }
 
         public void UpdatePartnerInfo(string name, string number, bool forceUpdate) {
-            log.Entry(CLog.TraceLevel.diagnostics, "Popup: updating partner info...");
+            log.Entry(CLog.TraceLevel.Verbose, "Popup: updating partner info...");
             number = m_appl.RemoveAccessCode(number, forceUpdate);
             // Once a contact has been found, a name change alone does not overwrite it; a
             // different number or forceUpdate always does.
@@ -370,24 +370,24 @@ namespace Welralin.ADialer {
             // present when the search started.
             string partnerNumber = m_partnerNumber;
             string partnerName = m_partnerName;
-            log.Entry(CLog.TraceLevel.diagnostics, "=== SearchThread: started [" + partnerNumber + "/" + partnerName + "]...");
+            log.Entry(CLog.TraceLevel.Verbose, "=== SearchThread: started [" + partnerNumber + "/" + partnerName + "]...");
             m_appl.InitOutlookConnection();
             try {
                 ADialer.Contact contact = m_appl.FindContact(partnerName, partnerNumber);
                 if (contact != null) {
-                    log.Entry(CLog.TraceLevel.diagnostics, "=== SearchThread: found outlook contact [" + contact.fullName + "]...");
+                    log.Entry(CLog.TraceLevel.Verbose, "=== SearchThread: found outlook contact [" + contact.fullName + "]...");
                     // The result is kept and shown only if the partner has not changed during the lookup.
                     if (m_partnerNumber == partnerNumber && m_partnerName == partnerName) {
                         m_contact = contact;
                         // The window is updated through BeginInvoke so that it runs on the UI
                         // thread, not on this worker thread.
                         BeginInvoke(new UpdateContentTextDelegate(UpdateContactText));
-                    } else log.Entry(CLog.TraceLevel.diagnostics, "=== SearchThread: not updating to found contact, because partner has changed...");
-                } else log.Entry(CLog.TraceLevel.diagnostics, "=== SearchThread: outlook contact for number [" + partnerNumber + "] not found...");
+                    } else log.Entry(CLog.TraceLevel.Verbose, "=== SearchThread: not updating to found contact, because partner has changed...");
+                } else log.Entry(CLog.TraceLevel.Verbose, "=== SearchThread: outlook contact for number [" + partnerNumber + "] not found...");
             } catch (Exception e) {
                 log.Exception(e);
             }
-            log.Entry(CLog.TraceLevel.diagnostics, "=== SearchThread: stopping [" + partnerNumber + "]...");
+            log.Entry(CLog.TraceLevel.Verbose, "=== SearchThread: stopping [" + partnerNumber + "]...");
             // a newer search may have replaced this thread already
             Interlocked.CompareExchange(ref m_searchThread, null, Thread.CurrentThread);
         }
@@ -395,7 +395,7 @@ namespace Welralin.ADialer {
         public delegate void UpdateContentTextDelegate();
         private void UpdateContactText() {
             if (m_contact != null) {
-                log.Entry(CLog.TraceLevel.diagnostics, "Popup: updating partner info from Outlook contact...");
+                log.Entry(CLog.TraceLevel.Verbose, "Popup: updating partner info from Outlook contact...");
                 NormalContentColor = Color.Blue;
                 HoverContentColor = Color.Blue;
                 ContentClickable = true;
@@ -411,7 +411,7 @@ namespace Welralin.ADialer {
 
         public void SetManualMode(bool on) { SetManualMode(on, ""); }	// set manual mode flag and switch window layout
         public void SetManualMode(bool on, string number) {	// show/hide dialKit
-            log.Entry(CLog.TraceLevel.diagnostics, "Popup: setting manual mode to " + on);
+            log.Entry(CLog.TraceLevel.Verbose, "Popup: setting manual mode to " + on);
             if (on) {
                 // When already in manual mode, only the number is replaced and the layout stays as
                 // it is.
@@ -453,7 +453,7 @@ namespace Welralin.ADialer {
         }
 
         private void AddCallListEntry(CallList.CallListType type) {
-            log.Entry(CLog.TraceLevel.diagnostics, "Popup: adding call list entry of type: " + type);
+            log.Entry(CLog.TraceLevel.Verbose, "Popup: adding call list entry of type: " + type);
             CallList.CallListItem cle = new CallList.CallListItem();
             // A found contact gives the name and the entry ID; otherwise the name reported by the
             // line is stored, without an ID.
@@ -486,7 +486,7 @@ namespace Welralin.ADialer {
         public void SetRedialState(bool bOn) { dialKit.RedialState = bOn; }
 
         private void StartIdleTimer() {
-            log.Entry(CLog.TraceLevel.diagnostics, "### Popup: starting idle timer...");
+            log.Entry(CLog.TraceLevel.Verbose, "### Popup: starting idle timer...");
             m_appl.SetIcon(false);
             // The call is deallocated before the reference is dropped; later events for it no
             // longer match m_call.
@@ -509,7 +509,7 @@ namespace Welralin.ADialer {
         # region eventhandler methods ------------------------------------------
 
         private void timerIdle_Elapsed(object sender, System.Timers.ElapsedEventArgs e) {
-            log.Entry(CLog.TraceLevel.diagnostics, "### Popup: idle timer elapsed...");
+            log.Entry(CLog.TraceLevel.Verbose, "### Popup: idle timer elapsed...");
             // The call reference is cleared so the next call passes the timer check in
             // SetActiveCall.
             m_call = null;
@@ -517,7 +517,7 @@ namespace Welralin.ADialer {
         }
 
         private void btn1_Click(object sender, EventArgs e) {
-            log.Entry(CLog.TraceLevel.diagnostics, "Popup: button1 clicked...");
+            log.Entry(CLog.TraceLevel.Verbose, "Popup: button1 clicked...");
             // The button is disabled at once to block double clicks; call events later enable it
             // again through UpdateButton.
             btn1.Enabled = false;
@@ -571,7 +571,7 @@ namespace Welralin.ADialer {
 
         #region eventhandler methods for contact info label
         private void Popup_ContentClick(object sender, EventArgs e) {
-            log.Entry(CLog.TraceLevel.diagnostics, "Popup: contact info clicked...");
+            log.Entry(CLog.TraceLevel.Verbose, "Popup: contact info clicked...");
             if (m_contact != null) m_appl.ShowContact(m_contact.entryID, true);
         }
         #endregion
@@ -582,7 +582,7 @@ namespace Welralin.ADialer {
             if (e.KeyChar == (char)Keys.Enter) btn1.PerformClick();
         }
         private void dialKit_RedialClick(object sender, EventArgs e) {
-            log.Entry(CLog.TraceLevel.diagnostics, "Popup: redial button clicked");
+            log.Entry(CLog.TraceLevel.Verbose, "Popup: redial button clicked");
             m_appl.ShowCallList(CallList.CallListType.redial, true);
         }
         private void dialKit_NumberChanged(object sender, EventArgs e) {
