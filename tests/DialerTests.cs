@@ -17,7 +17,7 @@ namespace Welralin.Tests
 	using ADialer = Welralin.ADialer.ADialer;
 
 	/// <summary>
-	/// The dialer's jobs D1-D7, through ADialer as its Main joins the parts.
+	/// The dialer's jobs, through ADialer as its Main joins the parts.
 	/// </summary>
 	public class DialerTests
 	{
@@ -45,7 +45,7 @@ namespace Welralin.Tests
 		}
 
 		[Fact]
-		public void D1_FirstStartUsesDefaultsAndExitShutsAllDown()
+		public void FirstStartUsesDefaultsAndExitShutsAllDown()
 		{
 			Dialer.ClearSettings();
 			List<string> boxes = new List<string>();
@@ -74,7 +74,7 @@ namespace Welralin.Tests
 		}
 
 		[Fact]
-		public void D2_IncomingCallShowsTheContactRingsAndGoesToItsList()
+		public void IncomingCallShowsTheContactRingsAndGoesToItsList()
 		{
 			AddContact("Personal Folders/Contacts", "Ann Smith", "+1 (425) 555-0199", "Contoso");
 			Configuration config = Dialer.Settings();
@@ -117,7 +117,7 @@ namespace Welralin.Tests
 		}
 
 		[Fact]
-		public void D3_ManualDialFromTheTrayReachesRingbackAndTheRedialList()
+		public void ManualDialFromTheTrayReachesRingbackAndTheRedialList()
 		{
 			ADialer dialer = Dialer.Start(Dialer.Settings());
 			try
@@ -150,7 +150,7 @@ namespace Welralin.Tests
 		}
 
 		[Fact]
-		public void D4_HangUpFromThePopupEndsTheCallAndThePopupHides()
+		public void HangUpFromThePopupEndsTheCallAndThePopupHides()
 		{
 			ADialer dialer = Dialer.Start(Dialer.Settings());
 			try
@@ -187,7 +187,7 @@ namespace Welralin.Tests
 		}
 
 		[Fact]
-		public void D5_CallListsAreKeptAcrossRestartsAndWorkedFromTheirWindow()
+		public void CallListsAreKeptAcrossRestartsAndWorkedFromTheirWindow()
 		{
 			File.Delete(Dialer.CallListFile);
 			Configuration config = Dialer.Settings();
@@ -236,7 +236,7 @@ namespace Welralin.Tests
 		}
 
 		[Fact]
-		public void D6_SettingsAreSavedLoadedAndApplied()
+		public void SettingsAreSavedLoadedAndApplied()
 		{
 			ADialer dialer = Dialer.Start(Dialer.Settings());
 			try
@@ -291,7 +291,7 @@ namespace Welralin.Tests
 		}
 
 		[Fact]
-		public void D7_ContactsAreCreatedFoundShownAndClosedAgain()
+		public void ContactsAreCreatedFoundShownAndClosedAgain()
 		{
 			Configuration config = Dialer.Settings();
 			config.m_bAutoCloseContact = true;
@@ -317,7 +317,7 @@ namespace Welralin.Tests
 		}
 
 		[Fact]
-		public void D8_HotkeysDialAnswerAndHangUpUntilTurnedOff()
+		public void HotkeysDialAnswerAndHangUpUntilTurnedOff()
 		{
 			Configuration config = Dialer.Settings();
 			config.m_bUseHotkeys = true;

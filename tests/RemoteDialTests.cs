@@ -16,7 +16,7 @@ namespace Welralin.Tests
 	using ADialer = Welralin.ADialer.ADialer;
 
 	/// <summary>
-	/// The remote dial endpoint (D9) and the smart-tag plug-in (S1-S3).
+	/// The remote dial endpoint and the smart-tag plug-in.
 	/// </summary>
 	public class RemoteDialTests
 	{
@@ -29,7 +29,7 @@ namespace Welralin.Tests
 		}
 
 		[Fact]
-		public void D9_ARemoteDialReachesTheLineAndCanDialIsFalseWhileACallIsUp()
+		public void ARemoteDialReachesTheLineAndCanDialIsFalseWhileACallIsUp()
 		{
 			Configuration config = Dialer.Settings();
 			ADialer dialer = Dialer.Start(config);
@@ -51,7 +51,7 @@ namespace Welralin.Tests
 		}
 
 		[Fact]
-		public void S1_TheRecognizerCommitsTheNumbersOfATextAtTheirPositions()
+		public void TheRecognizerCommitsTheNumbersOfATextAtTheirPositions()
 		{
 			SmartTagRecognizerImpl recognizer = new SmartTagRecognizerImpl();
 			recognizer.SmartTagInitialize("Welralin.Tests");
@@ -68,7 +68,7 @@ namespace Welralin.Tests
 		}
 
 		[Fact]
-		public void S2_CallUsingEdialDialsThroughTheDialerOnThePortInTheRegistry()
+		public void CallUsingEdialDialsThroughTheDialerOnThePortInTheRegistry()
 		{
 			Configuration config = Dialer.Settings();
 			ADialer dialer = Dialer.Start(config);
@@ -89,7 +89,7 @@ namespace Welralin.Tests
 		}
 
 		[Fact]
-		public void S2_WithNoDialerReachableTheActionSaysTheConnectionIsNotAvailable()
+		public void WithNoDialerReachableTheActionSaysTheConnectionIsNotAvailable()
 		{
 			Configuration config = Dialer.Settings();
 			config.Save();

@@ -9,7 +9,7 @@ using Xunit;
 namespace Welralin.Tests
 {
 	/// <summary>
-	/// The library's jobs L1-L7, run against the TAPI stand-in.
+	/// The library's jobs, run against the TAPI stand-in.
 	/// </summary>
 	public class TapiLibTests
 	{
@@ -17,7 +17,7 @@ namespace Welralin.Tests
 		private const LineInitializeExOptions HIDDEN = LineInitializeExOptions.LINEINITIALIZEEXOPTION_USEHIDDENWINDOW;
 
 		[Fact]
-		public void L1_ListsVoiceLinesWithTheirAddresses()
+		public void ListsVoiceLinesWithTheirAddresses()
 		{
 			CTapiAppl appl = FarEnd.Init(EVENT);
 			try
@@ -42,7 +42,7 @@ namespace Welralin.Tests
 		}
 
 		[Fact]
-		public void L2_LineEventsReachBothListenerLevelsInCallbackMode()
+		public void LineEventsReachBothListenerLevelsInCallbackMode()
 		{
 			CTapiAppl appl = FarEnd.Init(HIDDEN);
 			try
@@ -100,7 +100,7 @@ namespace Welralin.Tests
 		}
 
 		[Fact]
-		public void L3_OutgoingCallProgressesToRingbackAndConnects()
+		public void OutgoingCallProgressesToRingbackAndConnects()
 		{
 			CTapiAppl appl = FarEnd.Init(EVENT);
 			try
@@ -130,7 +130,7 @@ namespace Welralin.Tests
 		}
 
 		[Fact]
-		public void L4_IncomingCallIsAnsweredDroppedAndRemoved()
+		public void IncomingCallIsAnsweredDroppedAndRemoved()
 		{
 			CTapiAppl appl = FarEnd.Init(EVENT);
 			try
@@ -173,7 +173,7 @@ namespace Welralin.Tests
 		}
 
 		[Fact]
-		public void L5_TransferRedirectAndCallSettings()
+		public void TransferRedirectAndCallSettings()
 		{
 			CTapiAppl appl = FarEnd.Init(EVENT);
 			try
@@ -218,7 +218,7 @@ namespace Welralin.Tests
 		}
 
 		[Fact]
-		public void L5_ConferencesAreBuiltAndHeldCallsSwapped()
+		public void ConferencesAreBuiltAndHeldCallsSwapped()
 		{
 			CTapiAppl appl = FarEnd.Init(EVENT);
 			try
@@ -262,7 +262,7 @@ namespace Welralin.Tests
 		}
 
 		[Fact]
-		public void L6_DialingLocationsCountriesAndTranslation()
+		public void DialingLocationsCountriesAndTranslation()
 		{
 			CTapiAppl appl = FarEnd.Init(EVENT);
 			try
@@ -308,7 +308,7 @@ namespace Welralin.Tests
 		}
 
 		[Fact]
-		public void L7_LoggingWritesTheLibraryLogAtTheSetLevel()
+		public void LoggingWritesTheLibraryLogAtTheSetLevel()
 		{
 			string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".log");
 			CTapiAppl appl = new CTapiAppl();
