@@ -128,7 +128,7 @@ namespace Welralin.ATapiLib
 		private void LineEventProc()
 		{
 			log.Entry( Welralin.AUtils.CLog.TraceLevel.Info, "Starting event thread...");
-			linemessage withEvents;
+			linemessage message;
 			LineErr tapiErr = LineErr.SUCCESS;
 			// The loop ends only when lineGetMessage reports LINEERR_INVALAPPHANDLE. That happens
 			// once ShutDown has called lineShutdown and set m_hLineApp to zero, because m_hLineApp
@@ -136,17 +136,17 @@ namespace Welralin.ATapiLib
 			// another wait.
 			do
 			{
-				tapiErr = (LineErr)Tapi32.lineGetMessage(m_hLineApp, out withEvents, 5000);
+				tapiErr = (LineErr)Tapi32.lineGetMessage(m_hLineApp, out message, 5000);
 
 				// The message fields are narrowed to 32 bits to fit OnLineEvent, which is also the
 				// method TAPI calls through m_callback in callback mode.
 				if( tapiErr == LineErr.SUCCESS )
 				{
-					OnLineEvent(withEvents.hDevice, withEvents.dwMessageID, 
-						(UInt32)(int)withEvents.dwCallbackInstance, 
-						(UInt32)(int)withEvents.dwParam1, 
-						(UInt32)(int)withEvents.dwParam2, 
-						(UInt32)(int)withEvents.dwParam3);
+					OnLineEvent(message.hDevice, message.dwMessageID, 
+						(UInt32)(int)message.dwCallbackInstance, 
+						(UInt32)(int)message.dwParam1, 
+						(UInt32)(int)message.dwParam2, 
+						(UInt32)(int)message.dwParam3);
 				}
 			}
 			while(tapiErr != LineErr.LINEERR_INVALAPPHANDLE);
@@ -747,13 +747,13 @@ namespace Welralin.ATapiLib
 				while (!exit)
 				{
 					// working variables
-					IntPtr linetranslatecaps_ptr = Marshal.AllocHGlobal((int)curr_size);				
+					IntPtr linecountrylist_ptr = Marshal.AllocHGlobal((int)curr_size);				
 					lcl.dwTotalSize = curr_size;
-					Marshal.StructureToPtr(lcl, linetranslatecaps_ptr, true);
+					Marshal.StructureToPtr(lcl, linecountrylist_ptr, true);
 
 					// let's get the country list
-					result = (LineErr)Tapi32.lineGetCountry(countryID, apiVersion, linetranslatecaps_ptr);
-					Marshal.PtrToStructure(linetranslatecaps_ptr, lcl);
+					result = (LineErr)Tapi32.lineGetCountry(countryID, apiVersion, linecountrylist_ptr);
+					Marshal.PtrToStructure(linecountrylist_ptr, lcl);
 
 					if (result == LineErr.SUCCESS)
 					{
@@ -762,7 +762,7 @@ namespace Welralin.ATapiLib
 							// get country list
 							countries = new LineCountryEntry[lcl.dwNumCountries];
 
-							IntPtr tempPtr = new IntPtr(linetranslatecaps_ptr.ToInt64() + lcl.dwCountryListOffset);
+							IntPtr tempPtr = new IntPtr(linecountrylist_ptr.ToInt64() + lcl.dwCountryListOffset);
 							for(int i=0; i<lcl.dwNumCountries; ++i)
 							{
 								linecountryentry lce = new linecountryentry();
@@ -773,25 +773,25 @@ namespace Welralin.ATapiLib
 								countries[i].dwNextCountryID = lce.dwNextCountryID;
 
 								if (lce.dwCountryNameSize != 0) 
-									countries[i].countryName = Tapi32.GetString(new IntPtr(linetranslatecaps_ptr.ToInt64()	+
+									countries[i].countryName = Tapi32.GetString(new IntPtr(linecountrylist_ptr.ToInt64()	+
 										lce.dwCountryNameOffset),
 										(int)lce.dwCountryNameSize, 
 										StringFormat.STRINGFORMAT_UNICODE);
 
 								if (lce.dwSameAreaRuleSize != 0) 
-									countries[i].sameAreaRule = Tapi32.GetString(new IntPtr(linetranslatecaps_ptr.ToInt64()	+
+									countries[i].sameAreaRule = Tapi32.GetString(new IntPtr(linecountrylist_ptr.ToInt64()	+
 										lce.dwSameAreaRuleOffset),
 										(int)lce.dwSameAreaRuleSize, 
 										StringFormat.STRINGFORMAT_UNICODE);
 								
 								if (lce.dwLongDistanceRuleSize != 0) 
-									countries[i].longDistanceRule = Tapi32.GetString(new IntPtr(linetranslatecaps_ptr.ToInt64()+
+									countries[i].longDistanceRule = Tapi32.GetString(new IntPtr(linecountrylist_ptr.ToInt64()+
 										lce.dwLongDistanceRuleOffset), 
 										(int)lce.dwLongDistanceRuleSize, 
 										StringFormat.STRINGFORMAT_UNICODE);
 								
 								if (lce.dwInternationalRuleSize != 0) 
-									countries[i].internationalRule = Tapi32.GetString(new IntPtr(linetranslatecaps_ptr.ToInt64()
+									countries[i].internationalRule = Tapi32.GetString(new IntPtr(linecountrylist_ptr.ToInt64()
 										+ lce.dwInternationalRuleOffset),
 										(int)lce.dwInternationalRuleSize, 
 										StringFormat.STRINGFORMAT_UNICODE);
@@ -810,7 +810,7 @@ namespace Welralin.ATapiLib
 						log.Entry( Welralin.AUtils.CLog.TraceLevel.Error, "...failed to get country. Error: [" + result + "]");		
 						exit = true;
 					}
-					Marshal.FreeHGlobal(linetranslatecaps_ptr);	
+					Marshal.FreeHGlobal(linecountrylist_ptr);	
 				}
 			}
 			catch (Exception eX)
@@ -861,7 +861,7 @@ namespace Welralin.ATapiLib
 
 					//get the translate caps
 					LineTranslateCaps caps = null;
-					if ((LineErr)GetTranslateCaps(this.m_apiVersion, out caps) == LineErr.SUCCESS)
+					if (GetTranslateCaps(this.m_apiVersion, out caps) == LineErr.SUCCESS)
 					{
 						foreach(LineLocationEntry entry in caps.locationList)
 						{
@@ -882,7 +882,7 @@ namespace Welralin.ATapiLib
 								m_currLocation.tollPrefixList = entry.tollPrefixList;
 
 								LineCountryEntry[] arrCount = null;
-								if (GetCountry(entry.dwCountryID, this.m_apiVersion, out arrCount) == 0)
+								if (GetCountry(entry.dwCountryID, this.m_apiVersion, out arrCount) == LineErr.SUCCESS)
 								{				
 									// the array only has one entry returned
 									m_currLocation.country = arrCount[0];

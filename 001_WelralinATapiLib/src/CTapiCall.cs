@@ -190,52 +190,52 @@ namespace Welralin.ATapiLib
                             // update, so stale numbers or names can survive a refresh.
                             if (((m_callInfo.dwCallerIDFlags & LineCallPartyID.LINECALLPARTYID_ADDRESS) != 0) && (m_callInfo.dwCallerIDSize > 0))
                             {
-                                m_callerID.number = Tapi32.GetString((IntPtr)((long)pLpTempCallInfo + (long)m_callInfo.dwCallerIDOffset), (int)m_callInfo.dwCallerIDSize, StringFormat.STRINGFORMAT_UNICODE);
+                                m_callerID.number = Tapi32.GetString((IntPtr)((long)pLpTempCallInfo + m_callInfo.dwCallerIDOffset), (int)m_callInfo.dwCallerIDSize, StringFormat.STRINGFORMAT_UNICODE);
                             }
 
                             if (((m_callInfo.dwCallerIDFlags & LineCallPartyID.LINECALLPARTYID_NAME) != 0) && (m_callInfo.dwCallerIDNameSize > 0))
                             {
-                                m_callerID.name = Tapi32.GetString((IntPtr)((long)pLpTempCallInfo + (long)m_callInfo.dwCallerIDNameOffset), (int)m_callInfo.dwCallerIDNameSize, StringFormat.STRINGFORMAT_UNICODE);
+                                m_callerID.name = Tapi32.GetString((IntPtr)((long)pLpTempCallInfo + m_callInfo.dwCallerIDNameOffset), (int)m_callInfo.dwCallerIDNameSize, StringFormat.STRINGFORMAT_UNICODE);
                             }
 
                             if (((m_callInfo.dwCalledIDFlags & LineCallPartyID.LINECALLPARTYID_ADDRESS) != 0) && (m_callInfo.dwCalledIDSize > 0))
                             {
-                                m_calledID.number = Tapi32.GetString((IntPtr)((long)pLpTempCallInfo + (long)m_callInfo.dwCalledIDOffset), (int)m_callInfo.dwCalledIDSize, StringFormat.STRINGFORMAT_UNICODE);
+                                m_calledID.number = Tapi32.GetString((IntPtr)((long)pLpTempCallInfo + m_callInfo.dwCalledIDOffset), (int)m_callInfo.dwCalledIDSize, StringFormat.STRINGFORMAT_UNICODE);
                             }
 
                             if (((m_callInfo.dwCalledIDFlags & LineCallPartyID.LINECALLPARTYID_NAME) != 0) && (m_callInfo.dwCalledIDNameSize > 0))
                             {
-                                m_calledID.name = Tapi32.GetString((IntPtr)((long)pLpTempCallInfo + (long)m_callInfo.dwCalledIDNameOffset), (int)m_callInfo.dwCalledIDNameSize, StringFormat.STRINGFORMAT_UNICODE);
+                                m_calledID.name = Tapi32.GetString((IntPtr)((long)pLpTempCallInfo + m_callInfo.dwCalledIDNameOffset), (int)m_callInfo.dwCalledIDNameSize, StringFormat.STRINGFORMAT_UNICODE);
                             }
 
                             if (((m_callInfo.dwConnectedIDFlags & LineCallPartyID.LINECALLPARTYID_ADDRESS) != 0) && (m_callInfo.dwConnectedIDSize > 0))
                             {
-                                m_connectedID.number = Tapi32.GetString((IntPtr)((long)pLpTempCallInfo + (long)m_callInfo.dwConnectedIDOffset), (int)m_callInfo.dwConnectedIDSize, StringFormat.STRINGFORMAT_UNICODE);
+                                m_connectedID.number = Tapi32.GetString((IntPtr)((long)pLpTempCallInfo + m_callInfo.dwConnectedIDOffset), (int)m_callInfo.dwConnectedIDSize, StringFormat.STRINGFORMAT_UNICODE);
                             }
 
                             if (((m_callInfo.dwConnectedIDFlags & LineCallPartyID.LINECALLPARTYID_NAME) != 0) && (m_callInfo.dwConnectedIDNameSize > 0))
                             {
-                                m_connectedID.name = Tapi32.GetString((IntPtr)((long)pLpTempCallInfo + (long)m_callInfo.dwConnectedIDNameOffset), (int)m_callInfo.dwConnectedIDNameSize, StringFormat.STRINGFORMAT_UNICODE);
+                                m_connectedID.name = Tapi32.GetString((IntPtr)((long)pLpTempCallInfo + m_callInfo.dwConnectedIDNameOffset), (int)m_callInfo.dwConnectedIDNameSize, StringFormat.STRINGFORMAT_UNICODE);
                             }
 
                             if (((m_callInfo.dwRedirectingIDFlags & LineCallPartyID.LINECALLPARTYID_ADDRESS) != 0) && (m_callInfo.dwRedirectingIDSize > 0))
                             {
-                                m_redirectingID.number = Tapi32.GetString((IntPtr)((long)pLpTempCallInfo + (long)m_callInfo.dwRedirectingIDOffset), (int)m_callInfo.dwRedirectingIDSize, StringFormat.STRINGFORMAT_UNICODE);
+                                m_redirectingID.number = Tapi32.GetString((IntPtr)((long)pLpTempCallInfo + m_callInfo.dwRedirectingIDOffset), (int)m_callInfo.dwRedirectingIDSize, StringFormat.STRINGFORMAT_UNICODE);
                             }
 
                             if (((m_callInfo.dwRedirectingIDFlags & LineCallPartyID.LINECALLPARTYID_NAME) != 0) && (m_callInfo.dwRedirectingIDNameSize > 0))
                             {
-                                m_redirectingID.name = Tapi32.GetString((IntPtr)((long)pLpTempCallInfo + (long)m_callInfo.dwRedirectingIDNameOffset), (int)m_callInfo.dwRedirectingIDNameSize, StringFormat.STRINGFORMAT_UNICODE);
+                                m_redirectingID.name = Tapi32.GetString((IntPtr)((long)pLpTempCallInfo + m_callInfo.dwRedirectingIDNameOffset), (int)m_callInfo.dwRedirectingIDNameSize, StringFormat.STRINGFORMAT_UNICODE);
                             }
 
                             if (((m_callInfo.dwRedirectionIDFlags & LineCallPartyID.LINECALLPARTYID_ADDRESS) != 0) && (m_callInfo.dwRedirectionIDSize > 0))
                             {
-                                m_redirectionID.number = Tapi32.GetString((IntPtr)((long)pLpTempCallInfo + (long)m_callInfo.dwRedirectionIDOffset), (int)m_callInfo.dwRedirectionIDSize, StringFormat.STRINGFORMAT_UNICODE);
+                                m_redirectionID.number = Tapi32.GetString((IntPtr)((long)pLpTempCallInfo + m_callInfo.dwRedirectionIDOffset), (int)m_callInfo.dwRedirectionIDSize, StringFormat.STRINGFORMAT_UNICODE);
                             }
 
                             if (((m_callInfo.dwRedirectionIDFlags & LineCallPartyID.LINECALLPARTYID_NAME) != 0) && (m_callInfo.dwRedirectionIDNameSize > 0))
                             {
-                                m_redirectionID.name = Tapi32.GetString((IntPtr)((long)pLpTempCallInfo + (long)m_callInfo.dwRedirectionIDNameOffset), (int)m_callInfo.dwRedirectionIDNameSize, StringFormat.STRINGFORMAT_UNICODE);
+                                m_redirectionID.name = Tapi32.GetString((IntPtr)((long)pLpTempCallInfo + m_callInfo.dwRedirectionIDNameOffset), (int)m_callInfo.dwRedirectionIDNameSize, StringFormat.STRINGFORMAT_UNICODE);
                             }
 
                             // Charging info has no presence flag, so only its size is checked.
@@ -243,7 +243,7 @@ namespace Welralin.ATapiLib
                             // zero.
                             if (m_callInfo.dwChargingInfoSize > 0)
                             {
-                                m_chargingInfo = Tapi32.GetString((IntPtr)((long)pLpTempCallInfo + (long)m_callInfo.dwChargingInfoOffset), (int)m_callInfo.dwChargingInfoSize, StringFormat.STRINGFORMAT_UNICODE);
+                                m_chargingInfo = Tapi32.GetString((IntPtr)((long)pLpTempCallInfo + m_callInfo.dwChargingInfoOffset), (int)m_callInfo.dwChargingInfoSize, StringFormat.STRINGFORMAT_UNICODE);
                             }
 
                             // Call data is copied into a new managed array because the unmanaged
@@ -872,7 +872,7 @@ namespace Welralin.ATapiLib
 			if (m_callStatus != null)
 			{
 				// Bit test on the feature mask.
-				result = ((m_callStatus.dwCallFeatures & feature) != 0) ? true : false;
+				result = ((m_callStatus.dwCallFeatures & feature) != 0);
 			}
 			return result;
 		}
@@ -889,7 +889,7 @@ namespace Welralin.ATapiLib
             if (m_callStatus != null)
 			{
                 // This tests the extended feature mask, dwCallFeatures2, not dwCallFeatures.
-                result = ((m_callStatus.dwCallFeatures2 & feature) != 0) ? true : false;
+                result = ((m_callStatus.dwCallFeatures2 & feature) != 0);
 			}
 			return result;
 		}
@@ -1004,6 +1004,6 @@ namespace Welralin.ATapiLib
 		/// </summary>
         public bool IsActive { get { return ((m_state & (LineCallState.LINECALLSTATE_OFFERING | LineCallState.LINECALLSTATE_ACCEPTED | LineCallState.LINECALLSTATE_DIALTONE | LineCallState.LINECALLSTATE_DIALING |
 					LineCallState.LINECALLSTATE_RINGBACK | LineCallState.LINECALLSTATE_BUSY | LineCallState.LINECALLSTATE_CONNECTED | LineCallState.LINECALLSTATE_PROCEEDING | 
-					LineCallState.LINECALLSTATE_DISCONNECTED)) != 0) ? true : false; } }
+					LineCallState.LINECALLSTATE_DISCONNECTED)) != 0); } }
 	}
 }

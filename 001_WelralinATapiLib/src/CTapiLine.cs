@@ -226,7 +226,7 @@ namespace Welralin.ATapiLib
 
 					// open the line
 					err = Tapi32.lineOpen(m_tapiAppl.Handle, m_deviceID, out m_hLine, 
-							apiVersion, extVersion, new IntPtr((uint)m_deviceID), 
+							apiVersion, extVersion, new IntPtr(m_deviceID), 
 							privilege, mediaMode, callParams);
 
 					if(err == LineErr.SUCCESS)
@@ -638,7 +638,7 @@ namespace Welralin.ATapiLib
 
 					// get new calls
 					err = Tapi32.lineGetNewCalls(m_hLine, 
-						addressID == -1 ? (uint)0 : (uint)addressID, 
+						addressID == -1 ? 0 : (uint)addressID, 
 						(uint)dwSelect, pBuffer);
 
 					// unmarshal structure
@@ -653,7 +653,7 @@ namespace Welralin.ATapiLib
 							int i;
 							// The calls block is a packed array of handles, one pointer wide each,
 							// so on 64-bit a step is 8 bytes.
-							for (i=0; i < (long)callList.dwCallsNumEntries; i++)
+							for (i=0; i < callList.dwCallsNumEntries; i++)
 							{
 								// unmarshal call handle
 								IntPtr callHandle = Marshal.ReadIntPtr(pCallHandle);
@@ -677,7 +677,7 @@ namespace Welralin.ATapiLib
 									RemoveCall(call);
 								
 								// jump to the next call handle
-								pCallHandle = new IntPtr(((IntPtr)pCallHandle).ToInt64() + Marshal.SizeOf(typeof(IntPtr)));
+								pCallHandle = new IntPtr(pCallHandle.ToInt64() + Marshal.SizeOf(typeof(IntPtr)));
 							}
 
 

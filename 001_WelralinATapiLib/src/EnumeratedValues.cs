@@ -47,10 +47,7 @@ namespace Welralin.ATapiLib
     public enum LineTranslateOption : uint
     {
         LINETRANSLATEOPTION_CARDOVERRIDE = 0x00000001,
-        /// <summary>
-        /// The extra leading zero in this literal does not change it; the value is still 2.
-        /// </summary>
-        LINETRANSLATEOPTION_CANCELCALLWAITING = 0x000000002,
+        LINETRANSLATEOPTION_CANCELCALLWAITING = 0x00000002,
         LINETRANSLATEOPTION_FORCELOCAL = 0x00000004,
         LINETRANSLATEOPTION_FORCELD = 0x00000008
     }
