@@ -194,7 +194,7 @@ namespace Welralin.ADialer {
                     m_direction = Direction.unknown;
                     // When the call ends, a pending contact search is stopped so its result is not
                     // applied to the cleared fields. The field is read once, as the ending search clears it.
-                    if (m_searchThread != null) { m_searchThread?.Abort(); m_searchThread = null; }
+                    m_searchThread?.Abort(); m_searchThread = null;
                     break;
                 case LineCallState.LINECALLSTATE_OFFERING:
                     m_direction = Direction.incoming;
@@ -229,9 +229,8 @@ namespace Welralin.ADialer {
                     // it is logged as answered.
                     if (m_callState == LineCallState.LINECALLSTATE_OFFERING) AddCallListEntry(CallList.CallListType.answeredCalls);
                     lblCallState.Text = ADialer.strConnected;
-                    // Mask 12 covers bits 4 and 8 (4 | 8) of the call state mode; if either is
-                    // set, the connected call shows the held text instead.
-                    if (m_call != null && (m_call.CallStatus.dwCallStateMode & 12) != 0)
+                    // A call connected in an active-held or inactive-held mode shows the held text instead.
+                    if (m_call != null && (m_call.CallStatus.dwCallStateMode & (uint)(LineConnectedMode.LINECONNECTEDMODE_ACTIVEHELD | LineConnectedMode.LINECONNECTEDMODE_INACTIVEHELD)) != 0)
                         lblCallState.Text = ADialer.strHeld;
                     break;
                 case LineCallState.LINECALLSTATE_ONHOLD:
@@ -347,10 +346,7 @@ namespace Welralin.ADialer {
                         // Only one search runs at a time: a running one is aborted before the new
                         // one starts.
                         if (!string.IsNullOrEmpty(m_partnerNumber)) {
-                            if (m_searchThread != null) {
-                                m_searchThread?.Abort();	// read once, as the ending search clears it
-                                m_searchThread = null;
-                            }
+                            m_searchThread?.Abort();	// read once, as the ending search clears it
                             m_searchThread = new Thread(new ThreadStart(SearchThread));
                             m_searchThread.Name = "ADialer_SearchThread";
                             m_searchThread.Start();
