@@ -1,4 +1,4 @@
-/* TAPI 2.2 structures in the field order of 001_WelralinATapiLib/src/TapiStructures.cs. */
+/* TAPI 2.2 structures in the field order of Welralin.ATapiLib/src/TapiStructures.cs. */
 #include <stdint.h>
 typedef uint32_t DWORD;
 
