@@ -75,7 +75,7 @@ namespace Welralin.Tests
 
 				// ringback, then busy: one redial entry
 				FarEnd.WaitFor(() => dialer.CheckMakeCall(), "the line to be free");
-				dialer.MakeCallFromCallist("333");
+				dialer.MakeCallFromCallList("333");
 				FarEnd.WaitFor(() => dialer.Line.GetActiveCall() != null && dialer.Line.GetActiveCall().State == LineCallState.LINECALLSTATE_RINGBACK, "RINGBACK");
 				FarEnd.Send("busy 0");
 				FarEnd.WaitFor(() => dialer.Line.GetActiveCall().State == LineCallState.LINECALLSTATE_BUSY, "BUSY");

@@ -155,7 +155,7 @@ namespace Welralin.Tests
 			ADialer dialer = Dialer.Start(Dialer.Settings());
 			try
 			{
-				dialer.MakeCallFromCallist("300");
+				dialer.MakeCallFromCallList("300");
 				FarEnd.WaitFor(() => ActiveCall(dialer) != null && ActiveCall(dialer).State == LineCallState.LINECALLSTATE_RINGBACK, "RINGBACK");
 				FarEnd.Send("answer 0");
 				FarEnd.WaitFor(() => Button(dialer).Enabled && Button(dialer).Caption == ADialer.strBtnHangUpText, "the Hang up button");

@@ -328,7 +328,7 @@ namespace Welralin.ADialer
 		/// <summary>
 		/// Dials a number as the popup's Dial button does.
 		/// </summary>
-		public void MakeCallFromCallist(string number)
+		public void MakeCallFromCallList(string number)
 		{
 			if (!CheckMakeCall())
 				return;

@@ -324,7 +324,7 @@ namespace Welralin.ADialer
                 // asked about an empty one.
                 if (number.Length > 0 && m_appl.CheckMakeCall())
                 {
-                    m_appl.MakeCallFromCallist(number);
+                    m_appl.MakeCallFromCallList(number);
                 }
             }
         }

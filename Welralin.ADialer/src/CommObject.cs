@@ -40,7 +40,7 @@ namespace Welralin.ADialer
 		public void Dial(string number)
 		{
 			ADialer.log.Entry(Welralin.AUtils.CLog.TraceLevel.Info, "CommObject: dial request for [" + number + "]");
-			m_appl.BeginInvoke(new Action<string>(m_appl.MakeCallFromCallist), number);
+			m_appl.BeginInvoke(new Action<string>(m_appl.MakeCallFromCallList), number);
 		}
 	}
 }

@@ -1676,8 +1676,8 @@ namespace Welralin.ADialer
             {
                 // The location list is reloaded only if the dialog reports success, since the user
                 // may have added or changed locations there.
-                LineErr e1 = l.TranslateDialog(Handle, "");
-                if (e1 == LineErr.SUCCESS)
+                LineErr err = l.TranslateDialog(Handle, "");
+                if (err == LineErr.SUCCESS)
                     InitLocationCombo();
             }
         }
