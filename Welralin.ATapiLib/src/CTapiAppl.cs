@@ -6,8 +6,6 @@ using System.Text;
 using System.Threading;
 using System.Reflection;
 
-using Tapi32 = Welralin.ATapiLib.Tapi32;
-
 namespace Welralin.ATapiLib
 {
 	public class CTapiAppl : IDisposable
